@@ -160,6 +160,9 @@ public class TClient
             case Job_Ids.TRet_Login:
                 _cmd = SimpleJson.SimpleJson.DeserializeObject<TRet_Login>(_str);
                 break;
+            case Job_Ids.TEvent_Logout:
+                _cmd = SimpleJson.SimpleJson.DeserializeObject<TEvent_Logout>(_str);
+                break;
             case Job_Ids.TEvent_Ping:
                 _cmd = SimpleJson.SimpleJson.DeserializeObject<TEvent_Ping>(_str);
                 break;
@@ -311,8 +314,7 @@ public class TClient
 
 
     /// <summary>
-    /// Job ids without a case here produce no event; TEvent_Logout is deserialized nowhere and
-    /// OnEvent_Logout is not dispatched from this switch.
+    /// Job ids without a case here produce no event.
     /// </summary>
     private void OnCmdEvent(TBase_Cmd _cmd, byte[] _bin_data = null)
     {
@@ -321,6 +323,10 @@ public class TClient
         {
         case Job_Ids.TRet_Login:
             ev = OnTRet_Login(_cmd);
+            break;
+
+        case Job_Ids.TEvent_Logout:
+            ev = OnEvent_Logout(_cmd);
             break;
 
         case Job_Ids.TEvent_Ping:
@@ -366,7 +372,7 @@ public class TClient
         else
             dns = FServer_Dns;
 
-        FServerIP = dns;
+        FServerIP = System.Environment.GetEnvironmentVariable("GAME_SERVER") ?? dns;
 
         return FSocket.Connect(FServerIP, 4800);
     }

@@ -119,6 +119,8 @@ public class TVoiceSP_Plane : UnityEngine.MonoBehaviour
                     ProFile_Image.Show(aPlayer_Data.User_Data.Image_Url);
                     NickName_Text.text = aPlayer_Data.User_Data.NickName;
                 }
+                FBlockVoice_Flag = (aPlayer_Data != null) && aPlayer_Data.BlockVoice_Flag;
+                UserSP_Block_Image.gameObject.SetActive(FBlockVoice_Flag);
 
                 UserSP_Bar.fillAmount = 0f;
             }
