@@ -40,6 +40,8 @@ static class Program
 			if(rest > 0) Thread.Sleep(TimeSpan.FromSeconds(rest));
 			else next = clock.Elapsed.TotalSeconds;
 		}
+		// The game's socket threads would keep the process alive; the player ends here, as Unity's does.
+		Environment.Exit(0);
 	}
 
 	static void Read() {

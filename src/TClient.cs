@@ -466,6 +466,7 @@ public class TClient
         {
             TUsers.Instance.Clear();
             TUsers.Instance.Owner = TUsers.Instance.Decode_Data(_login.User_Data);
+            TGameData.Instance.Load();
 
 
             // Local clock minus server clock at login; e.g. local 1000 and server 990 give 10,
@@ -557,6 +558,7 @@ public class TClient
         Error_Messag = _e.Message;
 
         TEventArgs e = new TEventArgs(TEventArgs.IDs.Ret_Login);
+        e.Add("Error", true);
         return e;
     }
 

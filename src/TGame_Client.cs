@@ -643,10 +643,10 @@ public class TGame_Client
         if (player != null)
         {
             player.Level = evt.Level;
-            // Car_No is added to the used-car list only once, and only when the levelled player is
-            // in the room. The event is queued whether or not the player is found.
-            if (TClient.Instance.Car_Used_List.IndexOf(evt.Car_No) < 0)
-                TClient.Instance.Car_Used_List.Add(evt.Car_No);
+            // Car_Used_List holds a flag per car number: the owner's new car is marked as used.
+            // The event is queued whether or not the player is found.
+            if (evt.UId == TUsers.Instance.Owner.Id && evt.Car_No >= 0 && evt.Car_No < TClient.Instance.Car_Used_List.Count)
+                TClient.Instance.Car_Used_List[evt.Car_No] = 1;
         }
         TEventArgs args = new TEventArgs(TEventArgs.IDs.Event_Level_Up);
         args.Add("UId", evt.UId);

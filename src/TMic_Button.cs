@@ -86,6 +86,7 @@ public class TMic_Button : MonoBehaviour {
 				}
 
 				Record_Flag = 0;
+				FRecord_Time = 0;
 				TGame_Client.Instance.Req_Close_Voice();
 				TGame_Manger.Instance.Mute_Off();
 				

@@ -796,7 +796,7 @@ public class TShop_Window : MonoBehaviour, IStoreListener, IEnhancedScrollerDele
                     if (Buy_Item_Name == "Oil") {
                         TTitle_Client.Instance.Req_Buy_Item("Free_Oil");
                     } else {
-                        TTitle_Client.Instance.Req_Buy_Item("Buy_" + Buy_Item_Name);
+                        TTitle_Client.Instance.Req_Buy_Item("Free_" + Buy_Item_Name);
                     }
                 }
                 break;

@@ -568,7 +568,8 @@ public class TSocket
   // 關閉連線
   public void Disconnect(int timeout = 0)
   {
-    // Throws if FSocket is null, and ReceiveMessage calls this on its own error path.
+    // ReceiveMessage calls this on its own error path, also after Discount has cleared FSocket.
+    if (FSocket == null) return;
     if (FSocket.Connected)
     {
       FSocket.Shutdown(SocketShutdown.Receive);

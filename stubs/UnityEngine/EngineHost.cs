@@ -140,17 +140,21 @@ namespace UnityEngine
 		static bool FAtEndOfFrame;
 
 		// ---- messages ----
-		static Dictionary<(Type, string), MethodInfo> FMethods = new Dictionary<(Type, string), MethodInfo>();
-		static MethodInfo Method(Type type, string name) {
-			if(FMethods.TryGetValue((type, name), out var m)) return m;
+		static Dictionary<(Type, string, bool), MethodInfo> FMethods = new Dictionary<(Type, string, bool), MethodInfo>();
+		// The most derived method of that name (private too); one taking the argument preferred when there is one.
+		static MethodInfo Method(Type type, string name, bool hasArg) {
+			if(FMethods.TryGetValue((type, name, hasArg), out var m)) return m;
 			for(Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-				foreach(var mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if(mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsGenericMethodDefinition) { m = mi; break; }
-			return FMethods[(type, name)] = m;
+				foreach(var mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					int n = mi.GetParameters().Length;
+					if(mi.Name != name || n > 1 || mi.IsGenericMethodDefinition) continue;
+					if(m == null || n == (hasArg ? 1 : 0)) m = mi;
+				}
+			return FMethods[(type, name, hasArg)] = m;
 		}
 		// Calls a message if the behaviour has it; exceptions are logged and the loop goes on, as in Unity.
 		internal static object Call(MonoBehaviour mb, string name, object arg = null) {
-			var m = Method(mb.GetType(), name);
+			var m = Method(mb.GetType(), name, arg != null);
 			if(m == null) return null;
 			try { return m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg }); }
 			catch(TargetInvocationException e) { Debug.LogException(e.InnerException); }
@@ -255,7 +259,7 @@ namespace UnityEngine
 			CallAll("LateUpdate");
 			foreach(var a in AudioSource.All.ToArray()) {
 				if(a.FDestroyed) AudioSource.All.Remove(a);
-				else a.Advance(Time.deltaTime);
+				else Guard(() => a.Advance(Time.deltaTime));
 			}
 			GUI.Labels.Clear();
 			CallAll("OnGUI");

@@ -124,8 +124,6 @@ namespace UnityEngine
 			for(Transform t = FTransform; t != null; t = t.FParent) { T c = t.gameObject.GetComponent<T>(); if(c != null) return c; }
 			return default;
 		}
-
-
 	}
 
 	public class Component : Object
@@ -136,10 +134,8 @@ namespace UnityEngine
 		public string tag { get { return FGameObject.tag; } set { FGameObject.tag = value; } }
 		internal virtual void OnAdded() { }
 		public T GetComponent<T>() => FGameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => FGameObject.GetComponent(type);
 		public T[] GetComponents<T>() => FGameObject.GetComponents<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => FGameObject.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => FGameObject.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public enum Space { World = 0, Self = 1 }
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		[NonSerialized] internal Transform FParent;
 		[NonSerialized] internal List<Transform> FChildren = new List<Transform>();
@@ -53,9 +53,6 @@ namespace UnityEngine
 		// Hierarchy.
 		public Transform parent { get { return FParent; } set { SetParent(value, true); } }
 		public Transform root { get { Transform t = this; while(t.FParent != null) t = t.FParent; return t; } }
-		public int childCount => FChildren.Count;
-		public Transform GetChild(int index) => FChildren[index];
-		public IEnumerator GetEnumerator() => FChildren.ToArray().GetEnumerator();
 
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays) {

@@ -1,0 +1,68 @@
+// TSocket's framing, through a real loopback link: what reaches the game's handlers (TGame_Client's voice event
+// carries the JSON's UId and the binary tail) after TSocket.Update.
+using System.Linq;
+using System.Text;
+using Xunit;
+
+[Collection("Game")]
+public class SocketFramingTests
+{
+	public SocketFramingTests() { _ = TGame_Client.Instance; }
+
+	static byte[] Voice(int _uid, byte[] _bin = null, bool _zip = true, uint _crc_xor = 0, int _bin_len = -1)
+	{
+		return Link.Build(TGame_Client.Cmd_Id, TGame_Client.Job_Ids.TEvent_Update_Voice, "{\"UId\":" + _uid + "}",
+			_bin, _zip, _crc_xor, _bin_len);
+	}
+
+	static int[] UIds(Link _link)
+	{
+		return _link.Events.Where(e => e.ID == TEventArgs.IDs.Event_Update_Voice).Select(e => e.Get<int>("UId")).ToArray();
+	}
+
+	[Fact]
+	public void Split_and_joined_frames_arrive_whole_and_in_order()
+	{
+		using var link = new Link(new TSocket());
+		byte[] a = Voice(1, new byte[] { 1, 2, 3 }), b = Voice(2, null, false), c = Voice(3, new byte[] { 4 });
+		// a: less than a header, then past the header, then its rest joined with b (not zipped) and c
+		link.Write(a[..5], a[5..20], [.. a[20..], .. b, .. c]);
+		link.Pump(() => UIds(link).Length == 3);
+		Assert.Equal(new[] { 1, 2, 3 }, UIds(link));
+		Assert.Equal(new byte[] { 1, 2, 3 }, link.Events[0].Get<byte[]>("Bin_Data"));
+		Assert.Null(link.Events[1].Get<byte[]>("Bin_Data"));
+		Assert.Equal(new byte[] { 4 }, link.Events[2].Get<byte[]>("Bin_Data"));
+	}
+
+	[Fact]
+	public void A_frame_with_a_bad_crc_is_dropped_and_the_next_one_read()
+	{
+		// The CRC is the standard CRC-32 (the server's), taken over the payload only
+		Assert.Equal(0xCBF43926u, Crc32.Compute(Encoding.ASCII.GetBytes("123456789")));
+		using var link = new Link(new TSocket());
+		link.Write([.. Voice(4, null, true, 1), .. Voice(5, new byte[] { 7 })]);
+		link.Pump(() => UIds(link).Length == 1);
+		Assert.Equal(new[] { 5 }, UIds(link));
+	}
+
+	[Fact]
+	public void A_bad_binary_length_drops_the_buffered_bytes()
+	{
+		using var link = new Link(new TSocket());
+		// 6 states a binary tail longer than the frame: 6 and 7 (same write) are lost, 8 (written later) is read
+		link.Write([.. Voice(6, new byte[] { 1 }, true, 0, 1000), .. Voice(7)], Voice(8));
+		link.Pump(() => UIds(link).Length == 1);
+		Assert.Equal(new[] { 8 }, UIds(link));
+	}
+
+	[Fact]
+	public void A_frame_Send_Cmd_builds_passes_the_receive_check()
+	{
+		using var link = new Link(new TSocket());
+		link.Client.Send_Cmd(new TGame_Client.TEvent_Update_Voice { UId = 9 }, new byte[] { 9, 8 });
+		link.Write(link.Read_Raw());
+		link.Pump(() => UIds(link).Length == 1);
+		Assert.Equal(new[] { 9 }, UIds(link));
+		Assert.Equal(new byte[] { 9, 8 }, link.Events[^1].Get<byte[]>("Bin_Data"));
+	}
+}
