@@ -1,6 +1,5 @@
 // The scenes Game1..Game4 (one map for all four areas), built in code with the objects the scripts look up.
 using UnityEngine;
-using UnityEngine.UI;
 using EnhancedUI.EnhancedScroller;
 using static Make;
 

@@ -73,7 +73,7 @@ static class Make
 
 	public static Slider Sld(string name, Transform parent) => Ui<Slider>(name, parent);
 
-	public static InputField Input(string name, Transform parent) {
+	public static InputField Field(string name, Transform parent) {
 		var go = Ui(name, parent);
 		go.AddComponent<Image>();
 		return go.AddComponent<InputField>();

@@ -40,6 +40,7 @@ static class Prefabs
 		Reg("Map/Rocket_Item", Go("Rocket_Item").AddComponent<TRocket_Item>());
 		Reg("Map/Splotch_Item", Dropped<TSplotch_Item>("Splotch_Item"));
 		Reg("Map/Mine_Item", Dropped<TMine_Item>("Mine_Item"));
+		// TStart_Point (placed by no script) marks a start point.
 		Reg("Map/Start_Point", Go("Start_Point").AddComponent<TStart_Point>());
 
 		Reg("FX/Damage_FX", Go("Damage_FX"));
@@ -163,7 +164,7 @@ static class Prefabs
 		ImgWith<TFlag_Image>("Flag_Image", b);
 		Txt("ID_Text", b);
 		Txt("NickName_Label_Text", b, "NickName");
-		Input("NickName_InputField", b);
+		Field("NickName_InputField", b);
 		Txt("Binding_Text", b);
 		Img("Music_Disabled_Image", Btn("Music_Button", b, "Music").transform);
 		Sld("Music_Slider", b);
@@ -262,6 +263,7 @@ static class Prefabs
 		var tag = Go("Name_Tag", go.transform, new Vector3(0, 3, 0)).transform;
 		Txt("NickName_Text", tag);
 		ImgWith<TProFile_Image>("ProFile_Image", tag);
+		// TFlag_Sprite (placed by no script) is the name tag's country flag.
 		var flag = Go("Flag_Sprite", tag);
 		flag.AddComponent<SpriteRenderer>();
 		flag.AddComponent<TFlag_Sprite>();

@@ -52,8 +52,10 @@ static class Program
 
 	// Applies one typed command; false ends the program (quit).
 	static bool Apply(string line, double now) {
-		line = line.Trim();
-		if(line.Length == 0 || line.StartsWith("#")) return true;
+		// "#" starts a comment.
+		int hash = line.IndexOf('#');
+		line = (hash < 0 ? line : line.Substring(0, hash)).Trim();
+		if(line.Length == 0) return true;
 		Console.WriteLine("> " + line);
 		int sp = line.IndexOf(' ');
 		string cmd = sp < 0 ? line : line.Substring(0, sp);
