@@ -61,6 +61,12 @@ static class Prefabs
 
 	static void Reg(string path, Object asset) => EngineHost.RegisterPrefab(path, asset);
 
+	// A list row prefab carries its cellIdentifier as the inspector sets it, so the scroller reuses its copies.
+	static T Cell<T>(T cell, string id) where T : EnhancedScrollerCellView {
+		cell.cellIdentifier = id;
+		return cell;
+	}
+
 	// A window root: a full-screen Image carrying the window's component, with its Boader_Image panel.
 	static T Window<T>(string name, out Transform boader) where T : Component {
 		var img = Ui<Image>(name);
@@ -123,13 +129,13 @@ static class Prefabs
 		BtnTexts("RestoreAD_Button", c, "RestoreAD_Button_Text");
 		BtnTexts("RemoveAD_Day_Button", c, "RemoveAD_Day_Button_Text", "RemoveAD_Day_Time_Button_Text");
 		BtnTexts("Free_Coin_Button", c, "Free_Coin_Button_Text", "Free_Coin_Value_Button_Text");
-		return c.gameObject.AddComponent<TShop_Data_CellView0>();
+		return Cell(c.gameObject.AddComponent<TShop_Data_CellView0>(), "TShop_Data_CellView0");
 	}
 
 	static TShop_Data_CellView1 Cell1() {
 		var c = Ui("Shop_Data_CellView1").transform;
 		for(int i = 0; i < 4; i++) BtnTexts("BuyCoin_Button" + i, c, "BuyCoin_Button_Text" + i, "BuyCoin_Price_Button_Text" + i);
-		return c.gameObject.AddComponent<TShop_Data_CellView1>();
+		return Cell(c.gameObject.AddComponent<TShop_Data_CellView1>(), "TShop_Data_CellView1");
 	}
 
 	static TShop_Data_CellView2 Cell2() {
@@ -144,7 +150,7 @@ static class Prefabs
 			Img("Locked_Image", b);
 			Img("FreeTry_Image", b);
 		}
-		return c.gameObject.AddComponent<TShop_Data_CellView2>();
+		return Cell(c.gameObject.AddComponent<TShop_Data_CellView2>(), "TShop_Data_CellView2");
 	}
 
 	static TShop_Data_CellView3 Cell3() {
@@ -153,7 +159,7 @@ static class Prefabs
 			var b = BtnTexts("Buy_" + item + "_Button", c, "Buy_" + item + "_Button_Text", "Buy_" + item + "_Button_Price_Text").transform;
 			Img(item == "Oil" ? "Buy_Oil_Icon_Image" : item + "_Icon_Image", b).transform.SetAsFirstSibling();
 		}
-		return c.gameObject.AddComponent<TShop_Data_CellView3>();
+		return Cell(c.gameObject.AddComponent<TShop_Data_CellView3>(), "TShop_Data_CellView3");
 	}
 
 	static TOptions_Window Options_Window() {
@@ -200,7 +206,7 @@ static class Prefabs
 		Txt("Id_Text", cell);
 		Busy<TBusy_Image>("Busy_Image", cell);
 		User_Group("Content_Group", cell);
-		w.LeaderBoard_User_CellView_Prefab = cell.gameObject.AddComponent<TLeaderBoard_User_CellView>();
+		w.LeaderBoard_User_CellView_Prefab = Cell(cell.gameObject.AddComponent<TLeaderBoard_User_CellView>(), "LeaderBoard_User_CellView");
 		return w;
 	}
 
@@ -236,7 +242,7 @@ static class Prefabs
 		Txt("State_Text", c);
 		Img("Life_Image", c);
 		Img("BlockVoice_Image", Btn("BlockVoice_Button", c, "Mute").transform);
-		return c.gameObject.AddComponent<TPlayer_State_CellView>();
+		return Cell(c.gameObject.AddComponent<TPlayer_State_CellView>(), "Player_State_CellView");
 	}
 
 	// A pickup: 2 x 2 x 2 trigger box standing on the ground, with its spinning icon child where the script names one.

@@ -78,8 +78,9 @@ static class Program
 			case "slide": ok = float.TryParse(tail, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) && EngineHost.Slide(head, v); break;
 			case "scroll": {
 				var s = EngineHost.Find<EnhancedScroller>(head);
-				if(s != null && int.TryParse(tail, out int i)) s.JumpToDataIndex(i);
-				else ok = false;
+				if(s == null || !int.TryParse(tail, out int i)) ok = false;
+				// The list calls the game's delegate; as in Unity, a script's exception is logged and the player goes on.
+				else try { s.JumpToDataIndex(i); } catch(Exception e) { UnityEngine.Debug.Log("Exception: " + e); }
 				break;
 			}
 			case "wait":
