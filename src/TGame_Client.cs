@@ -313,8 +313,9 @@ public class TGame_Client
             player.Score = evt.Player_Data.Score;
             player.Life = evt.Player_Data.Life;
             player.GameOver = evt.Player_Data.GameOver;
+            player.Level = evt.Player_Data.Level;
             // Joining players are placed at the exact slot the server gives, replacing whatever
-            // was there. Level and Flag are not copied here, so they start at their defaults.
+            // was there. Flag is not copied here: a joining player holds no flag.
             Room_Player_ary[evt.Index] = player;
             args = new TEventArgs(TEventArgs.IDs.Event_Enter_Room);
             args.Add("Player_Data", player);

@@ -50,7 +50,8 @@ static partial class Server
     static void Main(string[] args)
     {
         if (args.Length > 0) Port = int.Parse(args[0]);
-        Ini_Text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Game.ini"));
+        // the settings file: the second argument, else Game.ini beside the program
+        Ini_Text = File.ReadAllText(args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "Game.ini"));
         Ini.Load_Text(Ini_Text, false);
 
         // The game's own command classes, found by service and job id.

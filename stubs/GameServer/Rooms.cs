@@ -40,9 +40,10 @@ static partial class Server
     static void Init_Map()
     {
         List<float> start = new List<float>();
+        double first = Ini.GetValue_AsFloat("Map", "Start_Angle", 0), step = Ini.GetValue_AsFloat("Map", "Start_Step", 45);
         for (int i = 0; i < 8; i++)
         {
-            double a = i * Math.PI / 4, yaw = Math.Atan2(-Math.Sin(a), -Math.Cos(a));
+            double a = (first + i * step) * Math.PI / 180, yaw = Math.Atan2(-Math.Sin(a), -Math.Cos(a));
             start.AddRange(new[] { (float)(50 * Math.Sin(a)), 0f, (float)(50 * Math.Cos(a)), 0f, (float)Math.Sin(yaw / 2), 0f, (float)Math.Cos(yaw / 2) });
         }
         FStart_Points = start.ToArray();
@@ -56,6 +57,14 @@ static partial class Server
             foreach (int z in new[] { -45, 45 })
                 items.AddRange(new float[] { x, 0, z });
         FItem_Points = items.ToArray();
+    }
+
+    // The type of a new item at point _i: [Map] Item (a list, point i takes entry i mod its length), -1 at random.
+    static int Item_Type(int _i)
+    {
+        string[] list = Ini.GetValue_AsString("Map", "Item", "-1").Split(',');
+        int type = int.Parse(list[_i % list.Length]);
+        return type >= 0 ? type : FRandom.Next(7);
     }
 
     static int Area_Players(int _area)
@@ -105,7 +114,7 @@ static partial class Server
             r = new Room { Area = q.Area_Id, Start = Now, Items = new int[FItem_Count], Respawn = new double[FItem_Count] };
             for (int i = 1; ; i++)
                 if (!FRooms.Any(x => x.Area == q.Area_Id && x.Id == i)) { r.Id = i; break; }
-            for (int i = 0; i < FItem_Count; i++) r.Items[i] = FRandom.Next(7);
+            for (int i = 0; i < FItem_Count; i++) r.Items[i] = Item_Type(i);
             r.Flag_Time = Now + Cfg("Flag", "First", 10);
             FRooms.Add(r);
         }
@@ -378,7 +387,7 @@ static partial class Server
         for (int i = 0; i < FItem_Count; i++)
             if (r.Items[i] < 0 && Now >= r.Respawn[i])
             {
-                r.Items[i] = FRandom.Next(7);
+                r.Items[i] = Item_Type(i);
                 back.Add(new TGame_Client.TCmd_Item { Id = i, Type = r.Items[i] });
             }
         if (back.Count > 0) Send_Room(r, new TGame_Client.TEvent_Add_Items { Time_Tick = r.Tick, Add_Items_ary = back.ToArray() });
@@ -389,7 +398,8 @@ static partial class Server
                 case 0:             // a new flag
                     int life = Cfg("Flag", "Time", 90);
                     r.Flag_State = 1;
-                    r.Flag_Point = FItem_Count + FRandom.Next(FItem_Points.Length / 3 - FItem_Count);
+                    int point = Cfg("Flag", "Point", -1);
+                    r.Flag_Point = FItem_Count + (point >= 0 ? point : FRandom.Next(FItem_Points.Length / 3 - FItem_Count));
                     r.Flag_Time = Now + life;
                     Send_Room(r, new TGame_Client.TEvent_Add_Items { Time_Tick = r.Tick, Add_Items_ary = new[] { new TGame_Client.TCmd_Item { Id = r.Flag_Point, Type = 7 } } });
                     Send_Room(r, new TGame_Client.TEvent_New_Flag { Disappear_Flag_Time = life });
