@@ -232,7 +232,7 @@ static class Prefabs
 		return Art(w);
 	}
 
-	// A row of the player list (notes/prefabs-hud.md).
+	// A row of the player list (TPlayer_State_CellView looks its children up by these names).
 	static TPlayer_State_CellView Player_Cell() {
 		var c = Ui("Player_State_CellView").transform;
 		Img("Highlight_Image", c);
@@ -260,7 +260,7 @@ static class Prefabs
 		return go.AddComponent<T>();
 	}
 
-	// A car (layout of notes/prefabs-gameplay.md): the collider two levels down, the name tag above it.
+	// A car (the names TUserCar looks up): the collider two levels down, the name tag above it.
 	static TUserCar Car(int n) {
 		var go = Go(string.Format("Player_Car{0}", n));
 		go.AddComponent<Rigidbody>().mass = 1000f;

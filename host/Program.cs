@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. Registers the prefabs and the scenes (built in code), starts
 // the first scene (Title), runs frames in real time at 30 per second, and applies the commands typed on standard
-// input between frames, one command a frame (notes/host-readme.md lists them). At the end of input it keeps
+// input between frames, one command a frame (README.md lists them). At the end of input it keeps
 // running until the game quits.
 using System;
 using System.Collections.Concurrent;
