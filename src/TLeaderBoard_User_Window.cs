@@ -162,6 +162,7 @@ public class TLeaderBoard_User_Window
         {
             Id_Text.text = THelper.Print_Rank(TLeaderBoard_User_Datas.Instance.Owner_LeaderBoard_User_Data.Idx);
             Owner_LeaderBoard_User.Set_Data(TLeaderBoard_User_Datas.Instance.Owner_LeaderBoard_User_Data);
+            Owner_LeaderBoard_User.gameObject.SetActive(true);
         }
         else
         {

@@ -17,7 +17,8 @@ class Room
     public Dictionary<string, float[]> Mines = new Dictionary<string, float[]>();
     public Dictionary<string, float[]> Splotches = new Dictionary<string, float[]>();
 
-    public int Flag_State;              // 0 none (next one at Flag_Time), 1 on the ground (gone at Flag_Time), 2 held (won at Flag_Time)
+    public int Flag_State;              // 0 none (next one at Flag_Time), 1 on the ground (gone at Flag_Time), 2 held (won at Flag_Time,
+                                        // within the 3 s the client's banner shows the taken flag)
     public double Flag_Time;
     public int Flag_Point;
     public Session Flag_Holder;
@@ -106,9 +107,17 @@ static partial class Server
             return;
         }
 
-        // the room asked for if it has a seat, else the first with a seat, else a new one
-        Room r = FRooms.Find(x => x.Area == q.Area_Id && x.Id == q.Room_Id && x.Seats.Contains(null))
-              ?? FRooms.Find(x => x.Area == q.Area_Id && x.Seats.Contains(null));
+        // the room asked for if it has a seat, else the first with a seat, else a new one while the area has fewer
+        // than [Game] Rooms; else it is full
+        int seats = Cfg("Game", "Seats", 32);
+        Room r = FRooms.Find(x => x.Area == q.Area_Id && x.Id == q.Room_Id && Array.IndexOf(x.Seats, null, 0, seats) >= 0)
+              ?? FRooms.Find(x => x.Area == q.Area_Id && Array.IndexOf(x.Seats, null, 0, seats) >= 0);
+        if (r == null && FRooms.Count(x => x.Area == q.Area_Id) >= Cfg("Game", "Rooms", 100))
+        {
+            ret.Error_Flag = 2;
+            Send(s, ret);
+            return;
+        }
         if (r == null)
         {
             r = new Room { Area = q.Area_Id, Start = Now, Items = new int[FItem_Count], Respawn = new double[FItem_Count] };
@@ -338,7 +347,7 @@ static partial class Server
             flag = true;
             r.Flag_State = 2;
             r.Flag_Holder = s;
-            r.Flag_Time = Now + Cfg("Flag", "Hold", 60);
+            r.Flag_Time = Now + Cfg("Flag", "Hold", 2);
             s.Flag = Math.Clamp(r.Seats.Count(x => x != null), 1, 5);      // more players, more stars
         }
         else if (_id >= 0 && _id < FItem_Count && r.Items[_id] >= 0)
