@@ -237,36 +237,22 @@ static partial class Server
                 return true;
 
             case TGame_Client.TReq_Add_Mine q:
-                if (a.Mine > 0 && q.Mine_Id != null && q.Data_ary != null && q.Data_ary.Length >= 7 && !r.Mines.ContainsKey(q.Mine_Id))
-                {
-                    a.Mine--;
-                    r.Mines[q.Mine_Id] = q.Data_ary;
-                    Send_Room(r, new TGame_Client.TEvent_Add_Mine { Mine_Id = q.Mine_Id, Data_ary = q.Data_ary }, null, s);
-                }
-                else Log(s.Name + " mine refused");
+                Add_Drop(s, r.Mines, ref a.Mine, q.Mine_Id, q.Data_ary, new TGame_Client.TEvent_Add_Mine { Mine_Id = q.Mine_Id, Data_ary = q.Data_ary });
                 Send(s, new TGame_Client.TRet_Add_Mine { Mine_Id = q.Mine_Id, Mine = a.Mine });
                 return true;
 
             case TGame_Client.TReq_Del_Mine q:
-                if (q.Mine_Id != null && r.Mines.Remove(q.Mine_Id))
-                    Send_Room(r, new TGame_Client.TEvent_Del_Mine { Mine_Id = q.Mine_Id, State = 1 }, null, s);
+                Del_Drop(s, r.Mines, q.Mine_Id, new TGame_Client.TEvent_Del_Mine { Mine_Id = q.Mine_Id, State = 1 });
                 Send(s, new TGame_Client.TRet_Del_Mine { Mine_Id = q.Mine_Id });
                 return true;
 
             case TGame_Client.TReq_Add_Splotch q:
-                if (a.Splotch > 0 && q.Splotch_Id != null && q.Data_ary != null && q.Data_ary.Length >= 7 && !r.Splotches.ContainsKey(q.Splotch_Id))
-                {
-                    a.Splotch--;
-                    r.Splotches[q.Splotch_Id] = q.Data_ary;
-                    Send_Room(r, new TGame_Client.TEvent_Add_Splotch { Splotch_Id = q.Splotch_Id, Data_ary = q.Data_ary }, null, s);
-                }
-                else Log(s.Name + " splotch refused");
+                Add_Drop(s, r.Splotches, ref a.Splotch, q.Splotch_Id, q.Data_ary, new TGame_Client.TEvent_Add_Splotch { Splotch_Id = q.Splotch_Id, Data_ary = q.Data_ary });
                 Send(s, new TGame_Client.TRet_Add_Splotch { Splotch_Id = q.Splotch_Id, Splotch = a.Splotch });
                 return true;
 
             case TGame_Client.TReq_Del_Splotch q:
-                if (q.Splotch_Id != null && r.Splotches.Remove(q.Splotch_Id))
-                    Send_Room(r, new TGame_Client.TEvent_Del_Splotch { Splotch_Id = q.Splotch_Id, State = 1 }, null, s);
+                Del_Drop(s, r.Splotches, q.Splotch_Id, new TGame_Client.TEvent_Del_Splotch { Splotch_Id = q.Splotch_Id, State = 1 });
                 Send(s, new TGame_Client.TRet_Del_Splotch { Splotch_Id = q.Splotch_Id });
                 return true;
 
@@ -300,6 +286,26 @@ static partial class Server
                 return true;
         }
         return false;
+    }
+
+    // A mine or splotch dropped (_drops: the room's mines or splotches; _stock: the account's): one from the stock,
+    // and the others are told (_event).
+    static void Add_Drop(Session s, Dictionary<string, float[]> _drops, ref int _stock, string _id, float[] _data, TBase_Cmd _event)
+    {
+        if (_stock > 0 && _id != null && _data != null && _data.Length >= 7 && !_drops.ContainsKey(_id))
+        {
+            _stock--;
+            _drops[_id] = _data;
+            Send_Room(s.Room, _event, null, s);
+        }
+        else Log(s.Name + " " + _event.Job_Id + " refused");
+    }
+
+    // A mine or splotch set off: gone from the room, and the others are told (_event).
+    static void Del_Drop(Session s, Dictionary<string, float[]> _drops, string _id, TBase_Cmd _event)
+    {
+        if (_id != null && _drops.Remove(_id))
+            Send_Room(s.Room, _event, null, s);
     }
 
     static void Update_Game(Session s, TGame_Client.TReq_Update_Game q, byte[] _bin)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (SceneManager, Resources, Time, Input, KeyCode, Debug, Screen, Application, PlayerPrefs, SystemInfo): plain, written from the game's calls.
-// The data folder is GAME_DATA_DIR (default ./gamedata): PlayerPrefs file, device id file, persistentDataPath, temporaryCachePath.
+// The data folder is GAME_DATA_DIR (default ./gamedata): PlayerPrefs file, device id file, temporaryCachePath.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,14 +46,7 @@ namespace UnityEngine
 		public static float realtimeSinceStartup => (float)Engine.Clock.Elapsed.TotalSeconds;
 	}
 
-	public enum KeyCode
-	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-		Menu = 319,
-	}
+	public enum KeyCode { Escape = 27 }
 
 	// Keys come from EngineHost.PressKey (down for one frame); nothing is held.
 	public static class Input
@@ -92,16 +85,10 @@ namespace UnityEngine
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
-	public enum SystemLanguage
-	{
-		Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8, Dutch = 9,
-		English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15, Greek = 16, Hebrew = 17, Icelandic = 19,
-		Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27,
-		Portuguese = 28, Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35,
-		Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42, Hungarian = 18,
-	}
+	// Stored as an int (TGameData): Unity's values.
+	public enum SystemLanguage { English = 10, ChineseSimplified = 40, ChineseTraditional = 41 }
 
 	public static class Application
 	{
@@ -117,7 +104,6 @@ namespace UnityEngine
 		public static bool isEditor => false;
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static string persistentDataPath => Sub("persistent");
 		public static string temporaryCachePath => Sub("cache");
 		public static int targetFrameRate { get; set; } = -1;
 		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);

@@ -66,7 +66,6 @@ namespace UnityEngine
 		public void Stop() { FPlaying = false; FPos = 0; FOneShots.Clear(); }
 		public void Pause() { FPlaying = false; }
 		public void UnPause() { if(clip != null) FPlaying = true; }
-		public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
 		public void PlayOneShot(AudioClip c, float volumeScale) { if(c != null && gameObject.Live) FOneShots.Add(c.length); }
 
 		internal void LiveChanged(bool live) {

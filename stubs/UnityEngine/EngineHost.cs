@@ -399,7 +399,7 @@ namespace UnityEngine
 		}
 
 		// ---- instantiate ----
-		internal static Object Instantiate(Object original, Transform parent, bool place, Vector3 position, Quaternion rotation) {
+		internal static Object Instantiate(Object original) {
 			if(!(original is GameObject) && !(original is Component)) return original.CloneShallow();
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
@@ -407,9 +407,7 @@ namespace UnityEngine
 			GameObject root = CloneTree(src, null, map, pairs);
 			root.name = src.name + "(Clone)";
 			foreach(var (a, b) in pairs) CopyFields(a, b, map, 0);
-			if(parent != null) { root.transform.FParent = parent; parent.FChildren.Add(root.transform); }
-			else if(!root.FAsset) Roots.Add(root);
-			if(place) { root.transform.position = position; root.transform.rotation = rotation; }
+			if(!root.FAsset) Roots.Add(root);
 			if(root.Live && !Building) Activate(root);
 			return map[original];
 		}

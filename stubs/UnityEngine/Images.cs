@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace UnityEngine.Rendering
 {
-	public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+	public enum AmbientMode { Flat = 3 }
 }
 
 namespace UnityEngine

@@ -30,11 +30,7 @@ namespace UnityEngine
 		public override int GetHashCode() => FId;
 		public override string ToString() => string.Format("{0} ({1})", name, GetType().FullName);
 
-		public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false, default, default);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false, default, default);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Instantiate(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, true, position, rotation);
-		public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false, default, default);
+		public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original);
 
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t) { if(!IsNull(obj)) Engine.Destroy(obj, t); }
@@ -134,7 +130,6 @@ namespace UnityEngine
 		public string tag { get { return FGameObject.tag; } set { FGameObject.tag = value; } }
 		internal virtual void OnAdded() { }
 		public T GetComponent<T>() => FGameObject.GetComponent<T>();
-		public T[] GetComponents<T>() => FGameObject.GetComponents<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => FGameObject.GetComponentsInChildren<T>(includeInactive);
 	}
 

@@ -46,9 +46,6 @@ namespace UnityEngine
 	public class Collision
 	{
 		public Collider collider;
-		internal Rigidbody FBody;
-		public GameObject gameObject => FBody != null ? FBody.gameObject : collider.gameObject;
-		public Transform transform => gameObject.transform;
 	}
 
 	public struct RaycastHit
@@ -133,8 +130,8 @@ namespace UnityEngine
 
 		static void Pair(Collider a, Collider b, string phase) {
 			bool trigger = a.isTrigger || b.isTrigger;
-			Send(a, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? (object)b : new Collision { collider = b, FBody = b.Body });
-			Send(b, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? (object)a : new Collision { collider = a, FBody = a.Body });
+			Send(a, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? (object)b : new Collision { collider = b });
+			Send(b, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? (object)a : new Collision { collider = a });
 		}
 
 		// To the collider's object and to its Rigidbody's object, as Unity does.

@@ -1,17 +1,17 @@
 // Stand-in for the Unity engine's services (UnityEngine.Purchasing, .Advertisements, .Analytics, .Profiling, .SocialPlatforms.Impl): plain, written from the game's calls.
-// Billing answers unpaid: a purchase fails (PaymentDeclined) unless a test called UnityPurchasing.PayNextPurchase()
-// just before; restoring transactions answers false. Ads are not supported and never ready. Answers come on the next frame.
+// Billing answers unpaid: a purchase always fails (PaymentDeclined), nothing has a receipt; restoring transactions
+// answers false. Ads are not supported and never ready. Answers come on the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable = 0, NonConsumable = 1, Subscription = 2 }
-	public enum AppStore { NotSpecified = 0, GooglePlay = 1, AmazonAppStore = 2, AppleAppStore = 6 }
-	public enum FakeStoreUIMode { Default = 0, StandardUser = 1, DeveloperUser = 2 }
-	public enum PurchaseProcessingResult { Complete = 0, Pending = 1 }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum ProductType { Consumable = 0, NonConsumable = 1 }
+	public enum AppStore { GooglePlay = 1 }
+	public enum FakeStoreUIMode { StandardUser = 1 }
+	public enum PurchaseProcessingResult { Complete = 0 }
+	public enum PurchaseFailureReason { PaymentDeclined = 5, DuplicateTransaction = 6 }
 	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
 
 	public static class GooglePlay { public const string Name = "GooglePlay"; }
@@ -44,7 +44,6 @@ namespace UnityEngine.Purchasing
 		internal List<ProductDefinition> Products = new List<ProductDefinition>();
 		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) => new ConfigurationBuilder();
 		public T Configure<T>() where T : IStoreConfiguration => (T)(object)new GooglePlayConfig();
-		public ConfigurationBuilder AddProduct(string id, ProductType type) => AddProduct(id, type, null);
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs) {
 			Products.Add(new ProductDefinition(id, type));
 			return this;
@@ -68,8 +67,7 @@ namespace UnityEngine.Purchasing
 	{
 		public ProductDefinition definition { get; internal set; }
 		public ProductMetadata metadata { get; internal set; }
-		public bool hasReceipt => receipt != null;
-		public string receipt { get; internal set; }
+		public bool hasReceipt => false;
 	}
 
 	public class ProductCollection
@@ -82,14 +80,11 @@ namespace UnityEngine.Purchasing
 	public class PurchaseEventArgs
 	{
 		public Product purchasedProduct { get; }
-		internal PurchaseEventArgs(Product p) { purchasedProduct = p; }
 	}
 
 	public interface IStoreListener
 	{
 		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-		void OnInitializeFailed(InitializationFailureReason error);
-		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
 		void OnPurchaseFailed(Product i, PurchaseFailureReason p);
 	}
 	public interface IStoreController
@@ -101,24 +96,13 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		static bool FPayNext;
-		// For tests only: the next purchase succeeds (ProcessPurchase) instead of failing.
-		public static void PayNextPurchase() => FPayNext = true;
-
 		class Store : IStoreController, IExtensionProvider, IAppleExtensions
 		{
 			internal IStoreListener Listener;
 			public ProductCollection products { get; } = new ProductCollection();
 			public void InitiatePurchase(Product product) {
-				bool pay = FPayNext;
-				FPayNext = false;
-				Debug.Log("Purchase " + (product != null ? product.definition.id : "?") + (pay ? ": paid" : ": unpaid"));
-				Engine.Later(() => {
-					if(pay && product != null) {
-						product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\"}";
-						Listener.ProcessPurchase(new PurchaseEventArgs(product));
-					} else Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-				});
+				Debug.Log("Purchase " + (product != null ? product.definition.id : "?") + ": unpaid");
+				Engine.Later(() => Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
 			}
 			public T GetExtension<T>() where T : IStoreExtension => this is T t ? t : default;
 			public void RestoreTransactions(Action<bool> callback) => Engine.Later(() => callback(false));

@@ -44,7 +44,7 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData { }
 	public class PointerEventData : BaseEventData { }
 
-	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4 }
+	public enum EventTriggerType { PointerDown = 2, PointerUp = 3, PointerClick = 4 }
 
 	public class EventTrigger : MonoBehaviour
 	{
@@ -83,8 +83,6 @@ namespace UnityEngine.UI
 	{
 		string FText = "";
 		public string text { get { return FText; } set { FText = value ?? ""; } }
-		public int fontSize = 14;
-		public TextAnchor alignment;
 	}
 
 	public class Selectable : UIBehaviour
@@ -126,7 +124,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft = 0, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft = 0 }
 
 	public class GUIStyleState { public Color textColor = Color.black; }
 	public class GUIStyle
