@@ -117,7 +117,8 @@ public sealed class Game : Child
 		return new Game(FEnv, Data);
 	}
 
-	public bool Exited { get { return FP.WaitForExit(10000); } }
+	// The exit code once the program has ended (within 10 s).
+	public int Exit_Code { get { Assert.True(FP.WaitForExit(10000), "still running"); return FP.ExitCode; } }
 
 	// Typed input, one command a line.
 	public void Do(string _lines)

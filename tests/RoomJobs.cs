@@ -30,6 +30,21 @@ public class RoomJobs
 	}
 
 	[Fact]
+	public void A_full_area_refuses_the_entry_and_exit_goes_back_to_the_title()
+	{
+		// one room of one seat, taken
+		using var server = new Server("[Game]\nSeats=1\nRooms=1\n");
+		using var rival = new Raw(server, "rival");
+		rival.Ask("TGame_Service", "TReq_Enter_Room", "{\"Area_Id\":1}", "TRet_Enter_Room");
+		using var a = new Game();
+		a.Title().Do("click Area_Button0");
+		a.See("The connection is full...");
+		a.Do("click OK_Button");
+		a.See("== Scene Title ==");
+		a.Title();
+	}
+
+	[Fact]
 	public void Driving_moves_the_car_and_another_player_sees_it_go()
 	{
 		using var server = new Server();
@@ -109,6 +124,11 @@ public class RoomJobs
 		a.See("Buy Mine x5\\?");
 		a.Do("click Buy_Button");
 		a.See("Mines_Text \"8\"");
+		// 5 rockets for an ad (none is shown here): free
+		a.Gone("Message_Toast");
+		a.Do("click Shop_Button\nclick Buy_Rocket_Button\nclick Free_Button");
+		a.See("Rocket_Text \"8\"");
+		server.Until("buy Free_Rocket 0: granted");
 		// a bigger tank for 100: a spare can
 		a.Gone("Message_Toast");
 		a.Do("click Shop_Button\nclick Buy_Oil_Button\nclick Buy_Button");
@@ -206,7 +226,11 @@ public class RoomJobs
 		// b's voice panel names the speaker, and its level bar moves with the sound
 		string s = Game.Part(b.See("UserSP_Bar fill=0\\.[2-9]"), "VoiceSP_Plane");
 		Assert.Contains("NickName_Text \"Guest1\"", s);
-		server.Until("u1 <- TReq_Close_Voice", 0, 10);
+		// a's second click ends the turn: no more voice is sent
+		a.Do("click Mic_Button");
+		int from = server.Until("u1 <- TReq_Close_Voice");
+		System.Threading.Thread.Sleep(1500);
+		Assert.DoesNotContain("TReq_Update_Voice", server.Out.Substring(from));
 	}
 
 	// A second of a loud 440 Hz tone, 16-bit mono at 12 kHz.
@@ -230,25 +254,38 @@ public class RoomJobs
 		string s = a.See("Message_Text \"Level 2 Up !!!\"");
 		Assert.Contains("Car_No_Text \"Car #1\"", s);
 		Assert.Contains("Level_Text \"Lv.2\"", Game.Row(a.See("Lv.2"), "Guest1"));
+		// the new car is the player's: unlocked in the shop
+		a.Do("click Shop_Button\nscroll Scroller 1");
+		Assert.DoesNotContain("Locked_Image", Game.Part(a.See("Car_Button1"), "Car_Button1"));
 	}
 
 	[Fact]
 	public void Player_list_follows_the_others_and_blocks_a_voice()
 	{
 		using var server = new Server();
+		string data = Directory.CreateTempSubdirectory("job-").FullName, wav = Path.Combine(data, "mic.wav");
+		Tone(wav);
 		using var a = new Game().Title();
-		using var b = new Game();
+		using var b = new Game(["GAME_MIC_WAV", wav], data);
 		a.Enter();
 		b.Enter();
 		a.See("\"2 Player OnLine..\"");
+		// b joined after a: its score and level
 		string row = Game.Row(a.See("NickName_Text \"Guest2\""), "Guest2");
 		Assert.Contains("Score_Text \"0\"", row);
-		// a blocks b's voice
+		Assert.Contains("Level_Text \"Lv.1\"", row);
+		// a blocks b's voice: b speaks, a's voice panel names b as blocked and its level bar stays down
 		a.Do("click " + row.Trim().Split('\n')[0] + "/BlockVoice_Button");
 		Assert.Contains("BlockVoice_Image", Game.Row(a.See("BlockVoice_Image"), "Guest2"));
+		b.Do("click Mic_Button");
+		string s = Game.Part(a.See("VoiceSP_Plane[\\s\\S]*NickName_Text \"Guest2\""), "VoiceSP_Plane");
+		for (int from = 0, i = 0; i < 5; i++) from = server.Until("u1 -> TEvent_Update_Voice", from);
+		s = Game.Part(a.Screen(), "VoiceSP_Plane");
+		Assert.Contains("UserSP_Block_Image", s);
+		Assert.Contains("UserSP_Bar fill=0\n", s);
 		// b goes back to the title
 		b.Do("key Escape\nclick OK_Button");
-		string s = a.See("\"1 Player OnLine..\"");
+		s = a.See("\"1 Player OnLine..\"");
 		Assert.Contains("Leave Game!!!", Game.Row(s, "Guest2"));
 	}
 

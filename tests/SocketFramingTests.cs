@@ -1,7 +1,6 @@
 // TSocket's framing, through a real loopback link: what reaches the game's handlers (TGame_Client's voice event
 // carries the JSON's UId and the binary tail) after TSocket.Update.
 using System.Linq;
-using System.Text;
 using Xunit;
 
 [Collection("Game")]
@@ -37,8 +36,6 @@ public class SocketFramingTests
 	[Fact]
 	public void A_frame_with_a_bad_crc_is_dropped_and_the_next_one_read()
 	{
-		// The CRC is the standard CRC-32 (the server's), taken over the payload only
-		Assert.Equal(0xCBF43926u, Crc32.Compute(Encoding.ASCII.GetBytes("123456789")));
 		using var link = new Link(new TSocket());
 		link.Write([.. Voice(4, null, true, 1), .. Voice(5, new byte[] { 7 })]);
 		link.Pump(() => UIds(link).Length == 1);

@@ -1,4 +1,5 @@
 // The title screen's jobs, through the host's scenes and the server stand-in: each fails when its job breaks.
+using System.IO;
 using Xunit;
 
 [Collection("Jobs")]
@@ -83,31 +84,49 @@ public class TitleJobs
 	}
 
 	[Fact]
-	public void Leaderboard_lists_the_ranked_players_in_order()
+	public void Leaderboard_lists_the_ranked_players_in_order_and_the_owners_own_row()
 	{
 		using var server = new Server();
 		Rival(server, "d1", "Bee", 1, 500).Dispose();
 		Rival(server, "d2", "Ace", 2, 50).Dispose();
+		// the player's own guest account (device d3) is ranked third
 		Rival(server, "d3", "Cid", 1, 40).Dispose();
-		using var a = new Game();
+		string data = Directory.CreateTempSubdirectory("job-").FullName;
+		File.WriteAllText(Path.Combine(data, "device_id.txt"), "d3");
+		using var a = new Game(["GAME_PLAYER_ID", "g-7"], data);
 		a.Title().Do("click Rank_Button");
-		// by stars, then score; the player has no row yet
-		string s = a.See("Cell 2[\\s\\S]*NickName_Text \"Cid\"");
+		// by stars, then score
+		string s = a.See("(?s)\"Ace\".*\"Bee\".*\"Cid\"");
 		Assert.Matches("NickName_Text \"Ace\"\n *Star_Text \"x2\"\n *Score_Text \"50\"", Game.Part(s, "Cell 0"));
 		Assert.Matches("NickName_Text \"Bee\"\n *Star_Text \"x1\"\n *Score_Text \"500\"", Game.Part(s, "Cell 1"));
 		Assert.Contains("Id_Text \"1st\"", Game.Part(s, "Cell 0"));
-		Assert.DoesNotContain("Owner_LeaderBoard_User", s);
+		Assert.Contains("Id_Text \"3rd\"", Game.Part(s, "Owner_LeaderBoard_User"));
+		// the signed-in player has no row; back to the guest, its row shows again
+		a.Do("click Cancel_Button\nclick Account_Button");
+		a.See("Login_Icon_Image1");
+		a.Title().Do("click Rank_Button");
+		Assert.DoesNotContain("Owner_LeaderBoard_User", a.See("Cell 2"));
+		a.Do("click Cancel_Button\nclick Account_Button");
+		a.See("Login_Icon_Image0");
+		a.Title().Do("click Rank_Button");
+		Assert.Contains("Id_Text \"3rd\"", Game.Part(a.See("Owner_LeaderBoard_User"), "Owner_LeaderBoard_User"));
 	}
 
 	[Fact]
-	public void Options_keep_the_nickname_and_sound_settings_across_a_restart()
+	public void Options_keep_the_nickname_sound_settings_and_picture_across_a_restart()
 	{
 		using var server = new Server();
-		var a = new Game();
+		// the gallery hands back a 1 x 1 PNG
+		string data = Directory.CreateTempSubdirectory("job-").FullName, png = Path.Combine(data, "me.png");
+		File.WriteAllBytes(png, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+		var a = new Game(["GAME_GALLERY_IMAGE", png], data);
 		try
 		{
-			a.Title().Do("click Options_Button\ntype NickName_InputField Tester\nslide Music_Slider 0.5\nclick Sound_Button\nclick Cancel_Button");
-			server.Until("TRet_Update_ProFile");
+			a.Title().Do("click Options_Button\nclick ProFile_Image");
+			server.Until("u1 <- TReq_Update_ProFile");
+			server.Until("/image/1_1.jpg");
+			a.Do("type NickName_InputField Tester\nslide Music_Slider 0.5\nclick Sound_Button\nclick Cancel_Button");
+			server.Until("TRet_Update_ProFile {\"User_Data\":{\"Id\":1,\"NickName\":\"Tester\"");
 			a = a.Again();
 			a.Title().Do("click Options_Button");
 			string s = a.See("Options_Window");
@@ -115,6 +134,8 @@ public class TitleJobs
 			Assert.Contains("Music_Slider value=0.5", s);
 			Assert.Contains("Sound_Disabled_Image", s);
 			Assert.DoesNotContain("Music_Disabled_Image", s);
+			// the picture comes back from the server
+			server.Until("http GET /image/1_1.jpg 200");
 		}
 		finally { a.Dispose(); }
 	}
@@ -127,7 +148,7 @@ public class TitleJobs
 		a.Title().Do("click Back_Button");
 		a.See("Exit Game?");
 		a.Do("click OK_Button");
-		Assert.True(a.Exited);
+		Assert.Equal(0, a.Exit_Code);
 		server.Until("#1 disconnected");
 	}
 }
