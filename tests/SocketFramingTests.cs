@@ -1,5 +1,5 @@
-// TSocket's framing, through a real loopback link: what reaches the game's handlers (TGame_Client's voice event
-// carries the JSON's UId and the binary tail) after TSocket.Update.
+// TSocket through a real loopback link: its framing, what reaches the game's handlers (TGame_Client's voice event
+// carries the JSON's UId and the binary tail) after TSocket.Update; and its closing.
 using System.Linq;
 using Xunit;
 
@@ -61,5 +61,15 @@ public class SocketFramingTests
 		link.Pump(() => UIds(link).Length == 1);
 		Assert.Equal(new[] { 9 }, UIds(link));
 		Assert.Equal(new byte[] { 9, 8 }, link.Events[^1].Get<byte[]>("Bin_Data"));
+	}
+
+	// Exiting: the game closes the link (Discount), then the receive thread's error path closes it again.
+	[Fact]
+	public void Closing_a_link_the_game_already_closed_is_harmless()
+	{
+		var link = new Link(new TSocket());
+		link.Client.Discount();
+		link.Client.Disconnect();
+		link.Dispose();
 	}
 }
