@@ -611,7 +611,7 @@ public class TGame_Client
     public TEventArgs OnTRet_Del_Splotch(TBase_Cmd _cmd)
     {
         TRet_Del_Splotch ret = _cmd as TRet_Del_Splotch;
-        TEventArgs args = new TEventArgs(TEventArgs.IDs.Ret_Del_Mine);
+        TEventArgs args = new TEventArgs(TEventArgs.IDs.Ret_Del_Splotch);
         args.Add("Splotch_Id", ret.Splotch_Id);
         return args;
     }

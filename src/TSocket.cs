@@ -132,6 +132,8 @@ public class TSocket
     // 設定位址/PORT
     FAddress = address;
     FPort = port;
+    // Bytes left from a link that dropped mid-frame are not part of the new stream.
+    FData_Len = 0;
         
     IPAddress [] ipAddresses = null;      
     try
@@ -217,6 +219,7 @@ public class TSocket
 
     if (Time_Out)
     {
+      FSocket.Close();
       lock (FEventQueue)
       {
         TSocketEventArgs args = new TSocketEventArgs(TSocketEventArgs.EventID.OnConnect_Err);
@@ -269,9 +272,11 @@ public class TSocket
           Disconnect(0);
           TSocketEventArgs args = new TSocketEventArgs(TSocketEventArgs.EventID.OnConnect_Lost);
           args.Params.Add("Message", "連線中斷。");
-          // This path enqueues without lock(FEventQueue), unlike ConnectToServer, while Update
-          // reads the queue on the main thread.
-          FEventQueue.Enqueue(args);
+          // Update reads the queue on the main thread.
+          lock (FEventQueue)
+          {
+            FEventQueue.Enqueue(args);
+          }
           return;
         }
 
@@ -292,6 +297,8 @@ public class TSocket
         {
           while(true)
           {
+            // The whole frame's length once its header is read, so a frame that throws is skipped.
+            int Frame_Len = 0;
             try
             {
               // Frame header: 4-byte length (high bit set means zlib), 4-byte CRC32, 4-byte binary
@@ -307,6 +314,7 @@ public class TSocket
               {
                 break;
               }
+              Frame_Len = Pkg_Len + 12;
 
               uint Crc32_Old = ((uint)FData_Buffer[7] << 24) + ((uint)FData_Buffer[6] << 16) + ((uint)FData_Buffer[5] << 8) + FData_Buffer[4];
               int Bin_Len = (FData_Buffer[11] << 24) + (FData_Buffer[10] << 16) + (FData_Buffer[9] << 8) + FData_Buffer[8];
@@ -370,9 +378,9 @@ public class TSocket
                     Pack_Cmd = new TPack_Cmd();
                   }
 
-                  // A pooled TPack_Cmd may still hold Bin_Data from an earlier unmatched command,
-                  // so a command without binary data can inherit it.
+                  // A pooled TPack_Cmd may still hold Bin_Data from an earlier unmatched command.
                   Pack_Cmd.Cmd = TBase_Cmd.Deserialize(Cmd_Id, Job_Id, Json);
+                  Pack_Cmd.Bin_Data = null;
 
                   if (Pack_Cmd.Cmd != null)
                   {
@@ -420,9 +428,13 @@ public class TSocket
             catch(Exception Ex)
             {
               Debug.Log("Error!!!" + Ex.Message);
-              // Leaving the inner loop keeps the buffered bytes; parsing resumes from them after
-              // the next Receive.
-              break;
+              // The frame is dropped and the bytes after it are kept for the next pass.
+              FData_Len -= Frame_Len;
+              Array.Copy(FData_Buffer, Frame_Len, FData_Buffer, 0, FData_Len);
+              if (Frame_Len == 0 || FData_Len == 0)
+              {
+                break;
+              }
             }
           }
         }
@@ -432,7 +444,10 @@ public class TSocket
         Disconnect(0);
         TSocketEventArgs args = new TSocketEventArgs(TSocketEventArgs.EventID.OnConnect_Lost);
         args.Params.Add("Message", "ReceiveData" + Ex.Message);
-        FEventQueue.Enqueue(args);
+        lock (FEventQueue)
+        {
+          FEventQueue.Enqueue(args);
+        }
         return;
       }
     }
@@ -447,8 +462,11 @@ public class TSocket
     // 沒有連不上就離開
     if(!IsConnected())
     {
-      // FSocket may be null here, and then this call throws.
-      FSocket.Close();
+      // FSocket is null before the first connect and after Discount.
+      if (FSocket != null)
+      {
+        FSocket.Close();
+      }
       return;
     }
 
@@ -561,7 +579,10 @@ public class TSocket
       Disconnect(0);
       TSocketEventArgs args = new TSocketEventArgs(TSocketEventArgs.EventID.OnConnect_Lost);
       args.Params.Add("Message", "sendCallback" + ex.Message);
-      FEventQueue.Enqueue(args);
+      lock (FEventQueue)
+      {
+        FEventQueue.Enqueue(args);
+      }
     }
   }
 
@@ -652,7 +673,10 @@ public class TSocket
           {
             CmdEvent.Func(pack_cmd.Cmd, pack_cmd.Bin_Data);
           }
-          catch { }
+          catch (Exception Ex)
+          {
+            Debug.Log(Ex);
+          }
 
           // 清除 Data 二進位資料
           pack_cmd.Cmd = null;

@@ -1,5 +1,6 @@
-// TSocket through a real loopback link: its framing, what reaches the game's handlers (TGame_Client's voice event
-// carries the JSON's UId and the binary tail) after TSocket.Update; and its closing.
+// TSocket through a real loopback link: its framing (a bad or unreadable frame skipped, a new link starting clean),
+// what reaches the game's handlers (TGame_Client's voice event carries the JSON's UId and the binary tail; a splotch
+// reply its own event) after TSocket.Update; and its closing.
 using System.Linq;
 using Xunit;
 
@@ -43,6 +44,42 @@ public class SocketFramingTests
 	}
 
 	[Fact]
+	public void A_frame_that_cannot_be_inflated_is_dropped_and_the_next_one_read()
+	{
+		using var link = new Link(new TSocket());
+		// 10's CRC holds, but its payload is marked zipped and is not
+		byte[] bad = Voice(10, null, false);
+		bad[3] |= 0x80;
+		link.Write([.. bad, .. Voice(11)]);
+		link.Pump(() => UIds(link).Length == 1);
+		Assert.Equal(new[] { 11 }, UIds(link));
+	}
+
+	[Fact]
+	public void A_link_lost_mid_frame_leaves_nothing_for_the_next_link()
+	{
+		var client = new TSocket();
+		using (var link = new Link(client))
+			link.Write(Voice(12)[..20]);
+		using (var link = new Link(client))
+		{
+			link.Write(Voice(13));
+			link.Pump(() => UIds(link).Length == 1);
+			Assert.Equal(new[] { 13 }, UIds(link));
+		}
+	}
+
+	[Fact]
+	public void A_splotch_delete_reply_reaches_the_splotch_listeners()
+	{
+		using var link = new Link(new TSocket());
+		link.Write(Link.Build(TGame_Client.Cmd_Id, TGame_Client.Job_Ids.TRet_Del_Splotch, "{\"Splotch_Id\":\"s1\"}"));
+		link.Pump(() => link.Events.Count == 1);
+		Assert.Equal(TEventArgs.IDs.Ret_Del_Splotch, link.Events[0].ID);
+		Assert.Equal("s1", link.Events[0].Get<string>("Splotch_Id"));
+	}
+
+	[Fact]
 	public void A_bad_binary_length_drops_the_buffered_bytes()
 	{
 		using var link = new Link(new TSocket());
@@ -63,13 +100,15 @@ public class SocketFramingTests
 		Assert.Equal(new byte[] { 9, 8 }, link.Events[^1].Get<byte[]>("Bin_Data"));
 	}
 
-	// Exiting: the game closes the link (Discount), then the receive thread's error path closes it again.
+	// Exiting: the game closes the link (Discount), then the receive thread's error path closes it again; a command
+	// sent after that goes nowhere.
 	[Fact]
 	public void Closing_a_link_the_game_already_closed_is_harmless()
 	{
 		var link = new Link(new TSocket());
 		link.Client.Discount();
 		link.Client.Disconnect();
+		link.Client.Send_Cmd(new TGame_Client.TEvent_Update_Voice { UId = 14 });
 		link.Dispose();
 	}
 }
