@@ -250,11 +250,13 @@ public class TArea_Window : MonoBehaviour
       //玩家在播放广告期间关闭广告界面
       case ShowResult.Skipped:
         // Skipped and failed ads both count as cancel, and no free try is given.
+        TBusy_Window.Instance.Hide();
         if (FCancel_callback != null) FCancel_callback();
         break;
 
       //广告播放失败
       case ShowResult.Failed:
+        TBusy_Window.Instance.Hide();
         if (FCancel_callback != null) FCancel_callback();
         break;
     }

@@ -162,9 +162,8 @@ public class TFader_Image : MonoBehaviour {
                 tp_t = _time;
             }
 
-            // Alpha eases from 0.75 toward 0 as the remaining fraction 1 - t/_time drops from 1 to
-            // 0.
-            FSelf_Image.color = new Color(1.0f, 1.0f, 1.0f, Mathfx.easeInBack(0.75f,0f,1.0f - tp_t / _time));
+            // Alpha eases from 0.75 toward 0 as the elapsed fraction t/_time goes from 0 to 1.
+            FSelf_Image.color = new Color(1.0f, 1.0f, 1.0f, Mathfx.easeInBack(0.75f,0f,tp_t / _time));
             if (tp_t == _time) {
                 break;
             }

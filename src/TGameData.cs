@@ -421,7 +421,7 @@ public class TGameData
 
     public void GetBoolAry(string _key, bool[,] _tbl)
     {
-        var _str = GetString(_key);
+        var _str = GetString(_key, "0|0");
 
         var aryStr = _str.Split('|');
 
@@ -477,11 +477,11 @@ public class TGameData
     }
 
     /// <summary>
-    /// Same layout as SetIntAry; a dimension mismatch fills the table with 0.
+    /// Same layout as SetIntAry; a dimension mismatch, or a key never stored, fills the table with 0.
     /// </summary>
     public void GetIntAry(string _key, int[,] _tbl)
     {
-        var _str = GetString(_key);
+        var _str = GetString(_key, "0|0");
 
         var aryStr = _str.Split('|');
 

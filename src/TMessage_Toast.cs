@@ -71,6 +71,8 @@ public class TMessage_Toast : MonoBehaviour {
         if (FInstance == null) {
             return;
         }
+        // The music that Show paused plays again; the finish callback is not run.
+        if (FInstance.gameObject.activeSelf) THelper.UnpauseMusic();
         FInstance.gameObject.SetActive(false);
     }
 

@@ -71,19 +71,18 @@ public class TMessage_Window : MonoBehaviour {
         Cancel_Button = THelper.GetChild_Component<Button>(base.gameObject, "Cancel_Button");
         Cancel_Button_Text = THelper.GetChild_Component<Text>(base.gameObject, "Cancel_Button_Text");
 
-        // The callback runs before Hide, so a callback that calls Show again is then hidden by
-        // this Hide.
+        // Hide runs before the callback, so a callback that calls Show again keeps its dialog.
         OK_Button.onClick.AddListener(() => {
+            Hide();
             if(FOK_callback != null) {
                 FOK_callback();
             }
-            Hide();
         });
         Cancel_Button.onClick.AddListener(() => {
+            Hide();
             if(FCancel_callback != null) {
                 FCancel_callback();
             }
-            Hide();
         });
     }
 

@@ -280,9 +280,10 @@ public class TOptions_Window : MonoBehaviour {
 
     public void Hide()
     {
-        // The callback runs before the window is deactivated.
+        // The callback runs once, before the window is deactivated.
         if ((FClose_callback != null))
             FClose_callback();
+        FClose_callback = null;
 
         this.gameObject.SetActive(false);
     }
@@ -365,7 +366,7 @@ public class TOptions_Window : MonoBehaviour {
             Vector2 image_size = new Vector2(pickedImage.width, pickedImage.height);
 
 
-            image.sprite = Sprite.Create(pickedImage, new Rect(0, 0, image_size.x, image_size.y), new Vector2(image_size.x / 2.0f, image_size.y / 2.0f), 100);   // 100은 픽셀수, 많이 올리면 해상도가 높아짐....
+            image.sprite = Sprite.Create(pickedImage, new Rect(0, 0, image_size.x, image_size.y), new Vector2(0.5f, 0.5f), 100);   // 100은 픽셀수, 많이 올리면 해상도가 높아짐....
 
             // The nickname is resent unchanged alongside the picture bytes, so the profile update
             // carries both fields.

@@ -77,9 +77,10 @@ public class TProFile_Image : MonoBehaviour {
 					var data = json["data"] as SimpleJson.JsonObject;
 					_url = data["url"] as string;
 				}catch {
-					// On any parse failure the coroutine ends with the sprite unchanged and no
-					// fade started.
+					// On any parse failure the fallback sprite fades in, as for a failed download.
 					error = true;
+					Self_Image.sprite = FProFile_Sprite;
+					FFader_Time = 0.125f;
 				}
 			}else{
 				if(Error_Url_List == null) Error_Url_List = new List<string>();

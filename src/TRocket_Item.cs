@@ -279,7 +279,7 @@ public class TRocket_Item : MonoBehaviour
             }
             // The effect waits until every queued pose has been played, so the copy vanishes at
             // the final position.
-            if (Data_Queue.Count == 0 && Rock_Disappear_State != 0)
+            if (Data_Queue.Count == 0 && FPlay_Time1 <= 0f && Rock_Disappear_State != 0)
             {
                 if (Rock_Disappear_State == 1)
                 {

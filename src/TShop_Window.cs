@@ -50,6 +50,7 @@ public class TShop_Window : MonoBehaviour, IStoreListener, IEnhancedScrollerDele
             return;
         }
         FInstance.gameObject.SetActive(false);
+        TEventArgs.OnEventArgs -= FInstance.OnEventArgs;
     }
     // --------------------------------------------------------------------------------------------------------	
     public static int Remove_AD_Day;
@@ -763,8 +764,10 @@ public class TShop_Window : MonoBehaviour, IStoreListener, IEnhancedScrollerDele
                 TTitle_Client.Instance.Req_Buy_Item("Remove_AD_Day");
                 break;
             case ShowResult.Skipped:
+                Busy_Image.Hide();
                 break;
             case ShowResult.Failed:
+                Busy_Image.Hide();
                 break;
         }
         scroller.RefreshActiveCellViews();
@@ -775,8 +778,10 @@ public class TShop_Window : MonoBehaviour, IStoreListener, IEnhancedScrollerDele
                 TTitle_Client.Instance.Req_Buy_Item("Free_Coin");
                 break;
             case ShowResult.Skipped:
+                Busy_Image.Hide();
                 break;
             case ShowResult.Failed:
+                Busy_Image.Hide();
                 break;
         }
         scroller.RefreshActiveCellViews();
@@ -802,9 +807,11 @@ public class TShop_Window : MonoBehaviour, IStoreListener, IEnhancedScrollerDele
                 break;
 
             case ShowResult.Skipped:
+                Busy_Image.Hide();
                 break;
 
             case ShowResult.Failed:
+                Busy_Image.Hide();
                 break;
         }
         scroller.RefreshActiveCellViews();

@@ -90,8 +90,7 @@ public class TStart_Point_Group : MonoBehaviour {
 		Int32 li_cnt = _vec_ary.Length / 7;
 		for(int i=0;i<li_cnt;i++)
 		{
-			// Reuses existing points first and creates new ones only for extra entries; surplus
-			// old points stay in the list, hidden.
+			// Reuses existing points first and creates new ones only for extra entries.
 			if(i < Data_List.Count)
 			{
 				lb = Data_List[i];
@@ -107,6 +106,12 @@ public class TStart_Point_Group : MonoBehaviour {
 			lb.transform.position = new Vector3(_vec_ary[i * 7 + 0],_vec_ary[i * 7 + 1],_vec_ary[i * 7 + 2]);
 			lb.transform.rotation = new Quaternion(_vec_ary[i * 7 + 3],_vec_ary[i * 7 + 4],_vec_ary[i * 7 + 5],_vec_ary[i * 7 + 6]);
 			lb.gameObject.SetActive(false);
+		}
+		// Surplus old points are dropped, so a random pick finds only this list's points.
+		for(int i=Data_List.Count - 1;i>=li_cnt;i--)
+		{
+			Destroy(Data_List[i].gameObject);
+			Data_List.RemoveAt(i);
 		}
 	}
 

@@ -434,6 +434,9 @@ public class TTitle_Manger : MonoBehaviour {
 
     // Static event; without this the destroyed manager would keep receiving events.
     TEventArgs.OnEventArgs -= OnEventArgs;
+    GooglePlayConnection.ActionPlayerConnected -= OnPlayerConnected;
+    GooglePlayConnection.ActionPlayerDisconnected -= OnPlayerDisconnected;
+    GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
   }
 
 
@@ -472,13 +475,13 @@ public class TTitle_Manger : MonoBehaviour {
     GooglePlayConnection.ActionPlayerDisconnected -= OnPlayerDisconnected;
     GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
     
-    // Success is left to OnPlayerConnected; only cancel or invalid account falls back to guest,
-    // other failures leave the state unchanged.
+    // Success is left to OnPlayerConnected; any failure falls back to guest.
     if (result.IsSuccess) return;
 
     switch (result.code) {
       case GP_ConnectionResultCode.CANCELED:
       case GP_ConnectionResultCode.INVALID_ACCOUNT:
+      default:
         TClient.Instance.Binding_Account = "GuestPlayer";
         TClient.Instance.Binding_UID = string.Empty;
         TClient.Instance.Binding_NickName = string.Empty;

@@ -1,6 +1,8 @@
 // TGameData's store as the game uses it: the block-voice choices kept as text in one JSON string in PlayerPrefs under
-// GameData_<owner id>, and read back from it (an unreadable value gives the default).
+// GameData_<owner id>, and read back from it (an unreadable value gives the default; a table never stored reads as a
+// cleared one).
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 using UnityEngine;
 using Xunit;
@@ -28,5 +30,19 @@ public class GameDataTests
 		TUsers.Instance.Owner = TUsers.Instance.Add(502);
 		gd.Load();
 		Assert.False(player.BlockVoice_Flag);
+	}
+
+	[Fact]
+	public void Tables_never_stored_read_as_cleared()
+	{
+		TGameData gd = TGameData.Instance;
+		TUsers.Instance.Owner = TUsers.Instance.Add(503);
+		gd.Clear();
+		var flags = new bool[2, 2] { { true, true }, { true, true } };
+		gd.GetBoolAry("Never_Bool", flags);
+		Assert.All(flags.Cast<bool>(), f => Assert.False(f));
+		var counts = new int[2, 3] { { 1, 2, 3 }, { 4, 5, 6 } };
+		gd.GetIntAry("Never_Int", counts);
+		Assert.All(counts.Cast<int>(), n => Assert.Equal(0, n));
 	}
 }

@@ -296,13 +296,19 @@ public class RoomJobs
 		using var a = new Game();
 		try
 		{
-			a.Enter();
+			// the shop is open when the link drops
+			a.Enter().Do("click Shop_Button");
+			a.See("Shop_Window");
 			server.Dispose();
 			a.See("The connection is broken and the game is left.");
 			server = new Server();
 			a.Do("click OK_Button");
 			a.See("State_Text \"Start Game\"");
 			server.Until("TReq_Enter_Room");
+			// a purchase in the shop opened again is handled once: one toast (5 s), not two in a row
+			a.Playing().Do("click Shop_Button\nclick Buy_Mine_Button\nclick Buy_Button");
+			a.See("Buy Mine Success!!!");
+			a.Gone("Message_Toast", 8);
 			// the same device logs in again elsewhere: a is logged out and may not reconnect
 			string data = Directory.CreateTempSubdirectory("job-").FullName;
 			File.Copy(Path.Combine(a.Data, "device_id.txt"), Path.Combine(data, "device_id.txt"));
