@@ -134,6 +134,7 @@ public class TMic_Button : MonoBehaviour {
 			case TEventArgs.IDs.Ret_Close_Voice: {
 				if(Record_Flag != 0) {
 					Record_Flag = 0;
+					FRecord_Time = 0;
 					TGame_Manger.Instance.Mute_Off();
 					
 					StopMicrophone();

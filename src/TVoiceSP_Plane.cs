@@ -94,6 +94,8 @@ public class TVoiceSP_Plane : UnityEngine.MonoBehaviour
     float FShow_Time1 = 0f;
 
     System.Collections.Generic.Queue<int> FCmd_Queue = new System.Collections.Generic.Queue<int>();
+    // The last slide queued was a slide-in: Update may not have taken it yet.
+    bool FShow_In_Flag = false;
     void Update()
 	{
         // A command is taken only when no slide is running, so an in and an out queued back to
@@ -204,7 +206,11 @@ public class TVoiceSP_Plane : UnityEngine.MonoBehaviour
         {
             // Packets that fail to decode are dropped without playing anything.
             float[] aBuff = FDecoder.DecodePacketFloat(data);
-            FWave_Data_List.AddRange(aBuff);
+            // OnAudioRead takes the samples on the audio thread.
+            lock (FWave_Data_List)
+            {
+                FWave_Data_List.AddRange(aBuff);
+            }
         }
         catch
         {
@@ -230,14 +236,18 @@ public class TVoiceSP_Plane : UnityEngine.MonoBehaviour
     /// </summary>
     void OnAudioRead(float[] data)
     {
-        int aDataSize = Math.Min(data.Length, FWave_Data_List.Count);
-
-        float[] aBuff = FWave_Data_List.GetRange(0, aDataSize).ToArray();
-        
-        aBuff.CopyTo(data, 0);
-        if(aDataSize > 0)
+        int aDataSize;
+        lock (FWave_Data_List)
         {
-            FWave_Data_List.RemoveRange(0, aDataSize);
+            aDataSize = Math.Min(data.Length, FWave_Data_List.Count);
+
+            float[] aBuff = FWave_Data_List.GetRange(0, aDataSize).ToArray();
+
+            aBuff.CopyTo(data, 0);
+            if(aDataSize > 0)
+            {
+                FWave_Data_List.RemoveRange(0, aDataSize);
+            }
         }
         
         for (int i = 0; i < aDataSize; i++)
@@ -264,16 +274,18 @@ public class TVoiceSP_Plane : UnityEngine.MonoBehaviour
         FRecord_Time0 = FRecord_Time1 = _record_time;
         FSelf_RectTransform.anchoredPosition = new UnityEngine.Vector2(0f, 128f);
         FCmd_Queue.Enqueue(_uid);
+        FShow_In_Flag = true;
         gameObject.SetActive(true);
     }
     public void Show_Out()
     {
         UnityEngine.Debug.Log("Show_Out");
-        // Only a panel that slid in takes a slide-out, so repeated calls queue at most one.
-        if(FShow_State <= 0)
+        // Only a panel that slides in takes a slide-out, so repeated calls queue at most one.
+        if(!FShow_In_Flag)
         {
             return;
         }
+        FShow_In_Flag = false;
         FCmd_Queue.Enqueue(0);
     }
 }

@@ -4,6 +4,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -220,6 +221,9 @@ public sealed class Raw : IDisposable
 		FSocket.Send(Link.Build(_cmd_id, _job_id, _json));
 		FServer.Until(" -> " + _reply, from);
 	}
+
+	// Commands sent in one write, without waiting for the answers.
+	public void Send(params byte[][] _frames) { FSocket.Send(_frames.SelectMany(f => f).ToArray()); }
 
 	public void Dispose() { FSocket.Close(); }
 }

@@ -226,11 +226,20 @@ public class RoomJobs
 		// b's voice panel names the speaker, and its level bar moves with the sound
 		string s = Game.Part(b.See("UserSP_Bar fill=0\\.[2-9]"), "VoiceSP_Plane");
 		Assert.Contains("NickName_Text \"Guest1\"", s);
-		// a's second click ends the turn: no more voice is sent
+		// a's second click ends the turn: no more voice is sent, and b's panel goes
 		a.Do("click Mic_Button");
 		int from = server.Until("u1 <- TReq_Close_Voice");
 		System.Threading.Thread.Sleep(1500);
 		Assert.DoesNotContain("TReq_Update_Voice", server.Out.Substring(from));
+		b.Gone("VoiceSP_Plane");
+		// a third player's turn opened and closed at once (both events in one frame): b's panel comes and goes
+		using var rival = new Raw(server, "rival");
+		rival.Ask("TGame_Service", "TReq_Enter_Room", "{\"Area_Id\":1}", "TRet_Enter_Room");
+		from = server.Out.Length;
+		rival.Send(Link.Build("TGame_Service", "TReq_Open_Voice", "{}"), Link.Build("TGame_Service", "TReq_Close_Voice", "{}"));
+		server.Until("u3 -> TRet_Close_Voice", from);
+		System.Threading.Thread.Sleep(1500);
+		Assert.DoesNotContain("VoiceSP_Plane", b.Screen());
 	}
 
 	// A second of a loud 440 Hz tone, 16-bit mono at 12 kHz.
