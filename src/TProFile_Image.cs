@@ -13,6 +13,8 @@ public class TProFile_Image : MonoBehaviour {
 	bool FUpdate_Flag;
 	float FFader_Time;
 	Sprite FEmpty_Sprite;
+	// The sprite made here from the last cached or downloaded picture; destroyed, with its texture, when the next one replaces it.
+	Sprite FLoaded_Sprite;
 	private string FImage_Url = "Default";
 	// Use this for initialization
 	void Awake () {
@@ -100,7 +102,8 @@ public class TProFile_Image : MonoBehaviour {
 				var fileData = System.IO.File.ReadAllBytes(_filename);
 				_tex = new Texture2D(2,2,TextureFormat.ARGB32,false);
 				_tex.LoadImage(fileData);
-				Self_Image.sprite = Sprite.Create(_tex,
+				if(FLoaded_Sprite != null) { Destroy(FLoaded_Sprite.texture); Destroy(FLoaded_Sprite); }
+				Self_Image.sprite = FLoaded_Sprite = Sprite.Create(_tex,
 				                                  new Rect(0f,0f,_tex.width,_tex.height),new Vector2(0.5f,0.5f));
 				FFader_Time = 0.125f;
 			}else{
@@ -113,9 +116,12 @@ public class TProFile_Image : MonoBehaviour {
 					if(www.error == null){
 						// Downloads are shrunk to 100x100 before caching, so cached files are
 						// always that size.
-						_tex = ScaleTexture(www.texture,100,100);
+						Texture2D _www_tex = www.texture;
+						_tex = ScaleTexture(_www_tex,100,100);
+						Destroy(_www_tex);
 						System.IO.File.WriteAllBytes(_filename,_tex.EncodeToPNG());
-						Self_Image.sprite = Sprite.Create(_tex,
+						if(FLoaded_Sprite != null) { Destroy(FLoaded_Sprite.texture); Destroy(FLoaded_Sprite); }
+						Self_Image.sprite = FLoaded_Sprite = Sprite.Create(_tex,
 						                                  new Rect(0f,0f,_tex.width,_tex.height),new Vector2(0.5f,0.5f));
 					}else{
 						if(!Error_Url_List.Contains(_url))

@@ -561,6 +561,8 @@ public class TSocket
     catch
     {
       Debug.Log("send message error");
+      // Closing the socket ends the receive thread, which reports the lost link (OnConnect_Lost).
+      Disconnect(0);
     }
   }
 
