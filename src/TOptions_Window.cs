@@ -222,10 +222,10 @@ public class TOptions_Window : MonoBehaviour {
 
             switch (TClient.Instance.Binding_Account)
             {
-                case "GooglePlayer":
+                case TClient.GOOGLEPLAYER:
                     Binding_Text.text = "Google";
                     break;
-                case "ApplePlayer":
+                case TClient.APPLEPLAYER:
                     Binding_Text.text = "Apple";
                     break;
                 default:

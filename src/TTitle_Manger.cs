@@ -124,11 +124,11 @@ public class TTitle_Manger : MonoBehaviour {
     Account_Button.onClick.AddListener(delegate () {
       // Account button toggles: a guest links to Google Play, any other binding falls back to
       // guest and logs in again.
-      if (TClient.Instance.Binding_Account == "GuestPlayer") {
+      if (TClient.Instance.Binding_Account == TClient.GUESTPLAYER) {
         if (Singleton<GooglePlayConnection>.Instance.IsConnected) {
           // Inside the guest branch this test never holds, so the disconnect path here is not
           // reached.
-          if (TClient.Instance.Binding_Account == "GooglePlayer") {
+          if (TClient.Instance.Binding_Account == TClient.GOOGLEPLAYER) {
             TBusy_Window.Instance.Show();
             // Each handler is removed before being added so repeated clicks never leave it
             // subscribed twice; the handlers remove themselves once any one of them fires.
@@ -143,7 +143,7 @@ public class TTitle_Manger : MonoBehaviour {
             Singleton<GooglePlayConnection>.Instance.Disconnect();
           }
           else {
-            TClient.Instance.Binding_Account = "GooglePlayer";
+            TClient.Instance.Binding_Account = TClient.GOOGLEPLAYER;
             TClient.Instance.Binding_UID = Singleton<GooglePlayManager>.Instance.player.playerId;
             TClient.Instance.Binding_NickName = Singleton<GooglePlayManager>.Instance.player.name;
             TClient.Instance.Binding_Image_Url = Singleton<GooglePlayManager>.Instance.player.iconImageUrl;
@@ -164,7 +164,7 @@ public class TTitle_Manger : MonoBehaviour {
         }
       }
       else {
-        TClient.Instance.Binding_Account = "GuestPlayer";
+        TClient.Instance.Binding_Account = TClient.GUESTPLAYER;
         TClient.Instance.Binding_UID = string.Empty;
         TClient.Instance.Binding_NickName = string.Empty;
         TClient.Instance.Binding_Image_Url = string.Empty;
@@ -263,9 +263,9 @@ public class TTitle_Manger : MonoBehaviour {
         case TGameState.Ret_Connected:
           // On (re)connect a stored Google Play binding is refreshed from the live player if
           // signed in, otherwise a sign-in is started; any other binding becomes a guest login.
-          if (TClient.Instance.Binding_Account == "GooglePlayer") {
+          if (TClient.Instance.Binding_Account == TClient.GOOGLEPLAYER) {
             if (Singleton<GooglePlayConnection>.Instance.IsConnected) {
-              TClient.Instance.Binding_Account = "GooglePlayer";
+              TClient.Instance.Binding_Account = TClient.GOOGLEPLAYER;
               TClient.Instance.Binding_UID = Singleton<GooglePlayManager>.Instance.player.playerId;
               TClient.Instance.Binding_NickName = Singleton<GooglePlayManager>.Instance.player.name;
               TClient.Instance.Binding_Image_Url = Singleton<GooglePlayManager>.Instance.player.iconImageUrl;
@@ -285,7 +285,7 @@ public class TTitle_Manger : MonoBehaviour {
             }
           }
           else {
-            TClient.Instance.Binding_Account = "GuestPlayer";
+            TClient.Instance.Binding_Account = TClient.GUESTPLAYER;
             TClient.Instance.Binding_UID = string.Empty;
             TClient.Instance.Binding_NickName = string.Empty;
             TClient.Instance.Binding_Image_Url = string.Empty;
@@ -331,8 +331,8 @@ public class TTitle_Manger : MonoBehaviour {
         break;
 
         case TGameState.Req_Start:
-          Login_Icon_Image0.gameObject.SetActive(TClient.Instance.Binding_Account == "GuestPlayer");
-          Login_Icon_Image1.gameObject.SetActive(TClient.Instance.Binding_Account != "GuestPlayer");
+          Login_Icon_Image0.gameObject.SetActive(TClient.Instance.Binding_Account == TClient.GUESTPLAYER);
+          Login_Icon_Image1.gameObject.SetActive(TClient.Instance.Binding_Account != TClient.GUESTPLAYER);
 
           TBusy_Window.Instance.Hide();
           TFader_Image.Instance.FaderOut(0.5f);
@@ -449,7 +449,7 @@ public class TTitle_Manger : MonoBehaviour {
     GooglePlayConnection.ActionPlayerDisconnected -= OnPlayerDisconnected;
     GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
            
-    TClient.Instance.Binding_Account = "GooglePlayer";
+    TClient.Instance.Binding_Account = TClient.GOOGLEPLAYER;
     TClient.Instance.Binding_UID = Singleton<GooglePlayManager>.Instance.player.playerId;
     TClient.Instance.Binding_NickName = Singleton<GooglePlayManager>.Instance.player.name;
     TClient.Instance.Binding_Image_Url = Singleton<GooglePlayManager>.Instance.player.iconImageUrl;
@@ -462,7 +462,7 @@ public class TTitle_Manger : MonoBehaviour {
     GooglePlayConnection.ActionPlayerDisconnected -= OnPlayerDisconnected;
     GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
            
-    TClient.Instance.Binding_Account = "GuestPlayer";
+    TClient.Instance.Binding_Account = TClient.GUESTPLAYER;
     TClient.Instance.Binding_UID = string.Empty;
     TClient.Instance.Binding_NickName = string.Empty;
     TClient.Instance.Binding_Image_Url = string.Empty;
@@ -482,7 +482,7 @@ public class TTitle_Manger : MonoBehaviour {
       case GP_ConnectionResultCode.CANCELED:
       case GP_ConnectionResultCode.INVALID_ACCOUNT:
       default:
-        TClient.Instance.Binding_Account = "GuestPlayer";
+        TClient.Instance.Binding_Account = TClient.GUESTPLAYER;
         TClient.Instance.Binding_UID = string.Empty;
         TClient.Instance.Binding_NickName = string.Empty;
         TClient.Instance.Binding_Image_Url = string.Empty;
