@@ -25,7 +25,7 @@ public class TFader_Image : MonoBehaviour {
                 FInstance = THelper.GetChild_Component<TFader_Image> (tp_parent, "Fader_Image", false);
                 if (FInstance == null) {
                     TFader_Image tp_resource = Resources.Load<TFader_Image>("Window/Fader_Image");
-                    FInstance = Instantiate(tp_resource) as TFader_Image;
+                    FInstance = Instantiate(tp_resource);
                     FInstance.gameObject.transform.SetParent(tp_parent.transform);
                     FInstance.gameObject.transform.localScale = Vector3.one;
                     FInstance.name = "Fader_Image";

@@ -1246,7 +1246,7 @@ public class TGame_Manger : MonoBehaviour {
 				if(AUserCar != null || _cartype == 0) break;
 				_cartype = 0;
 			}
-			AChild_Car = Instantiate(AUserCar) as TUserCar;
+			AChild_Car = Instantiate(AUserCar);
 			AChild_Car.Car_Type = _cartype;
             AChild_Car.name = "User_Car";
 			FUserCar_List.Add(AChild_Car);
@@ -1398,8 +1398,8 @@ public class TGame_Manger : MonoBehaviour {
             TFader_Image.Instance.Shake_Red(0.2f);
 			LeanTween.value(0.0f, 1.0f, 0.4f)
 					 .setOnUpdate((Single _f) => {
-                         Content_Group.anchoredPosition = new Vector2((Single)UnityEngine.Random.Range(-30, 30)
-                                                                    , (Single)UnityEngine.Random.Range(-30, 30));
+                         Content_Group.anchoredPosition = new Vector2(UnityEngine.Random.Range(-30, 30)
+                                                                    , UnityEngine.Random.Range(-30, 30));
                      })
                      .setOnComplete(() => {
                          Content_Group.anchoredPosition = Vector2.zero;
@@ -1509,8 +1509,8 @@ public class TGame_Manger : MonoBehaviour {
         if(Coin_Text.text == AFormat) return;
         if(_play_audio) PlaySound(Update_Coin_AudioClip);
         // The counter rolls from the last shown coin count to the client's value over one second.
-        LeanTween.value((Single)FCoin_Num 
-                        , (Single)TClient.Instance.Coin
+        LeanTween.value(FCoin_Num
+                        , TClient.Instance.Coin
                         , 1.0f)
                  .setOnUpdate((Single _v) => {
                         Coin_Text.text = string.Format("x{0}", (Int32)_v);
@@ -1536,7 +1536,7 @@ public class TGame_Manger : MonoBehaviour {
             ATAdd_Score = null;
         }
         if(ATAdd_Score == null) {
-            ATAdd_Score = Instantiate(Add_Score_Prefab) as TAdd_Score;
+            ATAdd_Score = Instantiate(Add_Score_Prefab);
             ATAdd_Score.transform.SetParent(transform);
             FAdd_Score_List.Add(ATAdd_Score);
         }

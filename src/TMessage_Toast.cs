@@ -48,7 +48,7 @@ public class TMessage_Toast : MonoBehaviour {
             if (FInstance == null) {
                 GameObject tp_parent = THelper.Get_GameObject("Canvas");
                 TMessage_Toast tp_resource = Resources.Load<TMessage_Toast>("Window/Message_Toast");
-                FInstance = Instantiate(tp_resource) as TMessage_Toast;
+                FInstance = Instantiate(tp_resource);
                 FInstance.gameObject.transform.SetParent(tp_parent.transform);
                 FInstance.gameObject.transform.localScale = Vector3.one;
                 FInstance.gameObject.SetActive(false);
@@ -234,16 +234,16 @@ public class TMessage_Toast : MonoBehaviour {
         Color c;
         for(int i=0; i<FText_ary.Length; i++) {
             c = FText_ary [i].color;
-            c.a = (float)(_t );
+            c.a = _t;
             FText_ary [i].color = c;
         }
         for(int i=0; i<FImage_ary.Length; i++) {
             c = FImage_ary [i].color;
-            c.a = (float)(_t );
+            c.a = _t;
             FImage_ary [i].color = c;
         }
         c = FDefault_Color;
-        c.a = (float)(_t );
+        c.a = _t;
         FSelf_Image.color = c;
     }
 }

@@ -32,7 +32,7 @@ public class TMessage_Window : MonoBehaviour {
                 FInstance = THelper.GetChild_Component<TMessage_Window>(tp_parent, "Message_Window", false);
                 if (FInstance == null) {
                     TMessage_Window tp_resource = Resources.Load<TMessage_Window>("Window/Message_Window");
-                    FInstance = Instantiate(tp_resource) as TMessage_Window;
+                    FInstance = Instantiate(tp_resource);
                     FInstance.gameObject.transform.SetParent(tp_parent.transform);
                     FInstance.gameObject.transform.localScale = Vector3.one;
                     FInstance.name = "Message_Window";

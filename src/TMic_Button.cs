@@ -230,7 +230,7 @@ public class TMic_Button : MonoBehaviour {
 		// 녹음 안한 상태이면 녹음 시작
 		if(mic_clip == null) {
 			// Non-looping 100 s clip at 12000 Hz, matching the encoder's sampling rate.
-			mic_clip = Microphone.Start(Microphone.devices[device], false, (int)100, (int)12000);
+			mic_clip = Microphone.Start(Microphone.devices[device], false, 100, 12000);
 			Wave_Data_List.Clear();
 
 			return 0;

@@ -25,7 +25,7 @@ public class TRetry_Game_Window : MonoBehaviour {
 				FInstance = THelper.GetChild_Component<TRetry_Game_Window> (canvas,"Retry_Game_Window", false);
 				if(FInstance == null){
 					var prefab = Resources.Load<TRetry_Game_Window>("Window/Retry_Game_Window");
-					FInstance = MonoBehaviour.Instantiate(prefab) as TRetry_Game_Window;
+					FInstance = MonoBehaviour.Instantiate(prefab);
 					FInstance.gameObject.transform.SetParent(canvas.transform);
 					// SetParent keeps the world scale by default, so local scale is reset to one.
 					FInstance.gameObject.transform.localScale = Vector3.one;

@@ -187,7 +187,7 @@ public class TRocket_Item : MonoBehaviour
                 FRecord_Time1 = Record_Time;
                 // The stream is shared by writes and reads, so it is truncated before every
                 // message.
-                FMs.SetLength(0L);
+                FMs.SetLength(0);
                 FBw.Write(this.transform.position.x);
                 FBw.Write(this.transform.position.y);
                 FBw.Write(this.transform.position.z);
@@ -207,7 +207,7 @@ public class TRocket_Item : MonoBehaviour
                 {
                     Display_Rocket_FX();
                 }
-                FMs.SetLength(0L);
+                FMs.SetLength(0);
                 // The disappear message carries the mode so remote copies pick the same effect.
                 FBw.Write((int)mode);
                 TGame_Client.Instance.Req_Update_Game(TGame_Client.TGameCmd.Rock_Disappear, 0, this.name, FMs.ToArray());
@@ -242,7 +242,7 @@ public class TRocket_Item : MonoBehaviour
                     Body_Position0 = this.transform.position;
                     Body_Rotation0 = this.transform.rotation;
                     var data = Data_Queue.Dequeue();
-                    FMs.SetLength(0L);
+                    FMs.SetLength(0);
                     FMs.Write(data, 0, data.Length);
                     data = null;
                     FMs.Seek(0, SeekOrigin.Begin);

@@ -76,7 +76,7 @@ public class TShadow_Car : MonoBehaviour
             {
                 FRecord_Time1 = 0f;
             }
-            FMs.SetLength(0L);
+            FMs.SetLength(0);
             Transform _body;
             // Index 0 is the body and 1 to 4 are the wheels; readers must keep this order.
             for (int i = 0; i < 5; i++)
@@ -116,7 +116,7 @@ public class TShadow_Car : MonoBehaviour
             var _bytes = Data_List[0];
             Data_List.RemoveAt(0);
             _bytes = ZlibStream.UncompressBuffer(_bytes);
-            FMs.SetLength(0L);
+            FMs.SetLength(0);
             FMs.Write(_bytes, 0, _bytes.Length);
             FMs.Seek(0, SeekOrigin.Begin);
 

@@ -26,7 +26,7 @@ public class TShop_Window : MonoBehaviour, IStoreListener, IEnhancedScrollerDele
                 FInstance = THelper.GetChild_Component<TShop_Window>(mCanvas_GameObject, "Shop_Window", false);
                 if (FInstance == null) {
                     TShop_Window Prefab = Resources.Load<TShop_Window>("Window/Shop_Window");
-                    FInstance = Instantiate(Prefab) as TShop_Window;
+                    FInstance = Instantiate(Prefab);
                     FInstance.gameObject.transform.SetParent(mCanvas_GameObject.transform);
                     FInstance.gameObject.transform.localScale = Vector3.one;
                     FInstance.name = "Shop_Window";

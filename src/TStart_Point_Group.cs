@@ -97,7 +97,7 @@ public class TStart_Point_Group : MonoBehaviour {
 			}
 			else
 			{
-				lb = GameObject.Instantiate(FStart_Point_prefab) as TStart_Point;
+				lb = GameObject.Instantiate(FStart_Point_prefab);
 				lb.name = "Start_Point";
 				lb.transform.SetParent(gameObject.transform);
 				Data_List.Add(lb);
