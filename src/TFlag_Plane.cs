@@ -132,19 +132,19 @@ public class TFlag_Plane : MonoBehaviour {
                     break;
 
                 case TGameState.Get_Flag:
-                    TGame_Client.TPlayer_Data logger = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
+                    TGame_Client.TPlayer_Data L_player = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
                     this.Flag_Icon_Image.gameObject.SetActive(false);
                     this.Message_Text.gameObject.SetActive(false);
-                    if (logger != null)
+                    if (L_player != null)
                     {
                         this.Flag_Group.gameObject.SetActive(true);
-                        this.ProFile_Image.Show(logger.User_Data);
-                        this.Flag_Image.Country_Code = logger.User_Data.Country;
+                        this.ProFile_Image.Show(L_player.User_Data);
+                        this.Flag_Image.Country_Code = L_player.User_Data.Country;
                         for (int L_index = 0; L_index < this.Flag_Image_ary.Length; L_index++)
                         {
-                            // Lights the first logger.Flag icons and greys the rest. For example,
+                            // Lights the first L_player.Flag icons and greys the rest. For example,
                             // Flag 2 gives two white icons and three grey ones.
-                            this.Flag_Image_ary[L_index].color = (L_index < logger.Flag) ? Color.white : new Color(0.2f, 0.2f, 0.2f);
+                            this.Flag_Image_ary[L_index].color = (L_index < L_player.Flag) ? Color.white : new Color(0.2f, 0.2f, 0.2f);
                         }
                     }
                     this.Next(TGameState.Show_Out, 3.0f);
@@ -158,14 +158,14 @@ public class TFlag_Plane : MonoBehaviour {
                 // lit, Winner1 shows "+score", Winner2 shows "+ ★xstars", then the banner slides
                 // out. The flash blinks throughout.
                 case TGameState.Flag_Winner0:
-                    logger = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
+                    L_player = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
                     this.Flag_Icon_Image.gameObject.SetActive(false);
                     this.Message_Text.gameObject.SetActive(false);
-                    if (logger != null)
+                    if (L_player != null)
                     {
                         this.Flag_Group.gameObject.SetActive(true);
-                        this.ProFile_Image.Show(logger.User_Data);
-                        this.Flag_Image.Country_Code = logger.User_Data.Country;
+                        this.ProFile_Image.Show(L_player.User_Data);
+                        this.Flag_Image.Country_Code = L_player.User_Data.Country;
                         for (int L_index = 0; L_index < this.Flag_Image_ary.Length; L_index++)
                         {
                             this.Flag_Image_ary[L_index].color = Color.white;
@@ -175,12 +175,12 @@ public class TFlag_Plane : MonoBehaviour {
                     break;
 
                 case TGameState.Flag_Winner1:
-                    logger = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
+                    L_player = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
                     this.Flag_Group.gameObject.SetActive(false);
                     this.Message_Text.gameObject.SetActive(true);
-                    if (logger != null)
+                    if (L_player != null)
                     {
-                        this.Message_Text.text = string.Format("+{0}", logger.Add_Score);
+                        this.Message_Text.text = string.Format("+{0}", L_player.Add_Score);
                     }
                     this.Next(TGameState.Flag_Winner2, 1.0f);
                     Debug.Log("1");
@@ -191,12 +191,12 @@ public class TFlag_Plane : MonoBehaviour {
                     {
                         TGame_Manger.Instance.PlaySound(Flag_Winner_AudioClip);
                     }
-                    logger = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
+                    L_player = TGame_Client.Instance.Get_Player_Data(this.FGet_Flag_UId);
                     this.Flag_Group.gameObject.SetActive(false);
                     this.Message_Text.gameObject.SetActive(true);
-                    if (logger != null)
+                    if (L_player != null)
                     {
-                        this.Message_Text.text = string.Format("+ ★x{0}", logger.Add_Star);
+                        this.Message_Text.text = string.Format("+ ★x{0}", L_player.Add_Star);
                     }
                     this.Next(TGameState.Show_Out, 1.0f);
                     Debug.Log("2");

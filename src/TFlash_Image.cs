@@ -26,12 +26,12 @@ public class TFlash_Image : MonoBehaviour
     {
         // Counts 1 to 100 once per 2 seconds. Below 20, the last 0.4 s, alpha fades: at 1.9 s, 95
         // gives 5, alpha 0.25.
-        int rRenner = 100 - (int)(Time.time * 50) % 100;
+        int rCount = 100 - (int)(Time.time * 50) % 100;
 
-        if (rRenner < 20)
+        if (rCount < 20)
         {
             // Keeps the RGB and changes only alpha. It snaps back to 1 when the cycle restarts.
-            Self_Image.color = new Color(Self_Image.color.r, Self_Image.color.g, Self_Image.color.b, ((float)rRenner) / 20);
+            Self_Image.color = new Color(Self_Image.color.r, Self_Image.color.g, Self_Image.color.b, ((float)rCount) / 20);
         }
         else
         {

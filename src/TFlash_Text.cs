@@ -32,11 +32,11 @@ public class TFlash_Text : MonoBehaviour
         }
         // Fade covers the last fifth of each Flash_Time period. With Flash_Time 2, 1.9 s gives 95,
         // then 5, so alpha 0.25.
-        int rRenner = 100 - (int)(Time.time * 1 / Flash_Time * 100) % 100;
+        int rCount = 100 - (int)(Time.time * 1 / Flash_Time * 100) % 100;
 
-        if (rRenner < 20)
+        if (rCount < 20)
         {
-            Self_Text.color = new Color(Self_Text.color.r, Self_Text.color.g, Self_Text.color.b, ((float)rRenner) / 20);
+            Self_Text.color = new Color(Self_Text.color.r, Self_Text.color.g, Self_Text.color.b, ((float)rCount) / 20);
         }
         else
         {

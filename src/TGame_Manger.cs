@@ -776,9 +776,9 @@ public class TGame_Manger : MonoBehaviour {
 					FMs.Seek(0, SeekOrigin.Begin);
 					// A rocket not seen before is created from the position and rotation at the
 					// start of its first move packet. Later packets only feed its queue.
-					Vector3 	ARock_X_2_Point		= new Vector3(FBr.ReadSingle(), FBr.ReadSingle(), FBr.ReadSingle());
-					Quaternion 	ARock_X_2_Rotation	= new Quaternion(FBr.ReadSingle(), FBr.ReadSingle(), FBr.ReadSingle(), FBr.ReadSingle());
-					ARocket_Item = TRocket_Item_Group.Instance.Add(_name_id, ARock_X_2_Point, ARock_X_2_Rotation);
+					Vector3 	ARock_Point		= new Vector3(FBr.ReadSingle(), FBr.ReadSingle(), FBr.ReadSingle());
+					Quaternion 	ARock_Rotation	= new Quaternion(FBr.ReadSingle(), FBr.ReadSingle(), FBr.ReadSingle(), FBr.ReadSingle());
+					ARocket_Item = TRocket_Item_Group.Instance.Add(_name_id, ARock_Point, ARock_Rotation);
 				}
 				ARocket_Item.Data_Queue.Enqueue(_bytes);
 				break;
