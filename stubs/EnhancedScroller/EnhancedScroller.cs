@@ -80,7 +80,7 @@ namespace EnhancedUI.EnhancedScroller
 			return cell;
 		}
 
-		// HOST: scrolls so that the cell of dataIndex is the first live one (as far as the list reaches).
+		// For the host's scroll command: scrolls so that the cell of dataIndex is the first live one (as far as the list reaches).
 		public void JumpToDataIndex(int dataIndex)
 		{
 			FScrollPosition = Mathf.Clamp(FOffsets[dataIndex], 0f, MaxScroll);
