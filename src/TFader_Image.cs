@@ -84,7 +84,7 @@ public class TFader_Image : MonoBehaviour {
     /// to last sibling puts it above every other Canvas child.
     /// </summary>
     public void Mask_On() {
-        RectTransform tp_rectTransform = base.gameObject.GetComponent<RectTransform>() as RectTransform;
+        RectTransform tp_rectTransform = gameObject.GetComponent<RectTransform>();
         tp_rectTransform.anchorMax = new Vector2(1f, 1f);
         tp_rectTransform.anchorMin = new Vector2(0f, 0f);
         tp_rectTransform.offsetMax = new Vector2(0f, 0f);
@@ -94,18 +94,18 @@ public class TFader_Image : MonoBehaviour {
         // Writing alpha into FDefault_Color also changes the colour later fades start from.
         FDefault_Color.a = 1.0f;
         FSelf_Image.color = FDefault_Color;
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
     }
 
     public void FaderIn(float _time, string _scene_name = null) {
-        RectTransform tp_rectTransform = base.gameObject.GetComponent<RectTransform>() as RectTransform;
+        RectTransform tp_rectTransform = gameObject.GetComponent<RectTransform>();
         tp_rectTransform.anchorMax = new Vector2(1f, 1f);
         tp_rectTransform.anchorMin = new Vector2(0f, 0f);
         tp_rectTransform.offsetMax = new Vector2(0f, 0f);
         tp_rectTransform.offsetMin = new Vector2(0f, 0f);
         tp_rectTransform.SetAsLastSibling(); // parents のトップへ
 
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
         StartCoroutine(OnCoroutine_FaderIn(_time, _scene_name));
     }
 
@@ -139,7 +139,7 @@ public class TFader_Image : MonoBehaviour {
     }
 
     public void Shake_Red(float _time) {
-        RectTransform tp_rectTransform = base.gameObject.GetComponent<RectTransform>() as RectTransform;
+        RectTransform tp_rectTransform = gameObject.GetComponent<RectTransform>();
         tp_rectTransform.anchorMax = new Vector2(1f, 1f);
         tp_rectTransform.anchorMin = new Vector2(0f, 0f);
         tp_rectTransform.offsetMax = new Vector2(0f, 0f);
@@ -148,7 +148,7 @@ public class TFader_Image : MonoBehaviour {
 
         // Flash starts at 75% alpha in white tint; the red comes from the image itself.
         FSelf_Image.color = new Color(1.0f, 1.0f, 1.0f, 0.75f);
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
         StartCoroutine(OnCoroutine_Shake_Red(_time));
     }
 
@@ -175,14 +175,14 @@ public class TFader_Image : MonoBehaviour {
     }
 
     public void FaderOut (float _time) {
-        RectTransform tp_rectTransform = base.gameObject.GetComponent<RectTransform>() as RectTransform;
+        RectTransform tp_rectTransform = gameObject.GetComponent<RectTransform>();
         tp_rectTransform.anchorMax = new Vector2(1f, 1f);
         tp_rectTransform.anchorMin = new Vector2(0f, 0f);
         tp_rectTransform.offsetMax = new Vector2(0f, 0f);
         tp_rectTransform.offsetMin = new Vector2(0f, 0f);
         tp_rectTransform.SetAsLastSibling(); // parents のトップへ
 
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
         StartCoroutine(OnCoroutine_FaderOut(_time));
     }
 

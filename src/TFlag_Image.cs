@@ -38,7 +38,7 @@ public class TFlag_Image : MonoBehaviour {
                         FSelf_Image.sprite = tp_sprite;
                     }
                 }
-                base.gameObject.SetActive(true);
+                gameObject.SetActive(true);
             }
         }
     }
@@ -57,7 +57,7 @@ public class TFlag_Image : MonoBehaviour {
     }
 
     public void Hiden() {
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 
 }

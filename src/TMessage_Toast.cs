@@ -93,7 +93,7 @@ public class TMessage_Toast : MonoBehaviour {
         }
         FSelf_Image = GetComponent<Image>();
         FDefault_Color = FSelf_Image.color;
-        Message_Text = THelper.GetChild_Component<Text>(base.gameObject, "Message_Text");
+        Message_Text = THelper.GetChild_Component<Text>(gameObject, "Message_Text");
         FSelf_RectTransform = GetComponent<RectTransform>();
 
         FText_ary = transform.GetComponentsInChildren<Text>();
@@ -202,7 +202,7 @@ public class TMessage_Toast : MonoBehaviour {
 
     public void Show(string _str, Action _finish_callback = null, float _display_time = 5f) {
         // Show while visible defers to the queue instead of replacing the current message.
-        if(base.gameObject.activeSelf) {
+        if(gameObject.activeSelf) {
             Add_Toast (_str, _finish_callback, _display_time);
             return;
         }
@@ -214,13 +214,13 @@ public class TMessage_Toast : MonoBehaviour {
         FSelf_RectTransform.anchoredPosition = new Vector3 (0f, Screen.height/2 * FScreen_Rate + 240f, 0f);
         // Last sibling draws the toast above other Canvas children.
         FSelf_RectTransform.SetAsLastSibling();      // 処理の順番
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
         Next (TGameState.DisplayIn);
     }
 
     public void Hide() {
         THelper.UnpauseMusic();
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
         if(FFinish_callback != null) {
             FFinish_callback();
         }

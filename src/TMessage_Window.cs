@@ -61,15 +61,15 @@ public class TMessage_Window : MonoBehaviour {
     void Awake() {
         FInstance = this;
         FSelf_Image = GetComponent<Image>();
-        Boader_Image = THelper.GetChild_Component<Image>(base.gameObject, "Boader_Image");
-        Background_Image = THelper.GetChild_Component<Image>(base.gameObject, "Background_Image");
+        Boader_Image = THelper.GetChild_Component<Image>(gameObject, "Boader_Image");
+        Background_Image = THelper.GetChild_Component<Image>(gameObject, "Background_Image");
         F2dxFX_Smoke = Background_Image.GetComponent<_2dxFX_Smoke>() as _2dxFX_Smoke;
 
-        Message_Text = THelper.GetChild_Component<Text>(base.gameObject, "Message_Text");
-        OK_Button = THelper.GetChild_Component<Button>(base.gameObject, "OK_Button");
-        OK_Button_Text = THelper.GetChild_Component<Text>(base.gameObject, "OK_Button_Text");
-        Cancel_Button = THelper.GetChild_Component<Button>(base.gameObject, "Cancel_Button");
-        Cancel_Button_Text = THelper.GetChild_Component<Text>(base.gameObject, "Cancel_Button_Text");
+        Message_Text = THelper.GetChild_Component<Text>(gameObject, "Message_Text");
+        OK_Button = THelper.GetChild_Component<Button>(gameObject, "OK_Button");
+        OK_Button_Text = THelper.GetChild_Component<Text>(gameObject, "OK_Button_Text");
+        Cancel_Button = THelper.GetChild_Component<Button>(gameObject, "Cancel_Button");
+        Cancel_Button_Text = THelper.GetChild_Component<Text>(gameObject, "Cancel_Button_Text");
 
         // Hide runs before the callback, so a callback that calls Show again keeps its dialog.
         OK_Button.onClick.AddListener(() => {
@@ -114,7 +114,7 @@ public class TMessage_Window : MonoBehaviour {
     }
 
     public void Show(string _message, string _ok_label, Action _ok_callback = null, string _cancel_label = "", Action _cancel_callback = null) {
-        RectTransform tp_rectTransform = base.gameObject.GetComponent<RectTransform>() as RectTransform;
+        RectTransform tp_rectTransform = gameObject.GetComponent<RectTransform>();
         tp_rectTransform.anchorMax = new Vector2 (1f, 1f);
         tp_rectTransform.anchorMin = new Vector2 (0f, 0f);
         tp_rectTransform.offsetMax = new Vector2 (0f, 0f);
@@ -136,8 +136,8 @@ public class TMessage_Window : MonoBehaviour {
         FAction_Time0 = FAction_Time1 = 0.5f;
         // Plays a random clip; the array must hold at least one clip or the indexing throws.
         THelper.PlaySound(Show_AudioClip_ary[UnityEngine.Random.Range(0, Show_AudioClip_ary.Length)]);
-        base.gameObject.SetActive(true);
-        base.transform.SetAsLastSibling();
+        gameObject.SetActive(true);
+        transform.SetAsLastSibling();
 
         // A zero-length tween snaps alpha and scale to their start values before the 0.25 s entry
         // tweens run.
@@ -148,6 +148,6 @@ public class TMessage_Window : MonoBehaviour {
     }
 
     public void Hide() {
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 }
