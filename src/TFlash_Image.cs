@@ -24,7 +24,7 @@ public class TFlash_Image : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Counts 1 to 100 once per 2 seconds. Below 20, the last 0.4 s, alpha fades: at 1.9 s, 95
+        // Counts down from 100 to 1 once per 2 seconds. Below 20, the last 0.4 s, alpha fades: at 1.9 s, 95
         // gives 5, alpha 0.25.
         int rCount = 100 - (int)(Time.time * 50) % 100;
 
